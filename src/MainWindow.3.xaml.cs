@@ -34,6 +34,14 @@ namespace PowerBios
     /// </summary>
     public partial class MainWindow : Window
     {  
+        // TestMode colours the layout regions; it stays off in use.
+        readonly bool TestMode = false;
+        // Generated names to remove on refresh ("action,name"), and each submenu's summed height.
+        Dictionary<string, string> ToDeleteDict = new Dictionary<string, string>();
+        Dictionary<string, int> SubMenuHeightdict = new Dictionary<string, int>();
+        // Height of the expanded script editor, also the width of the submenu sections.
+        readonly double ExpandHeight = 470;
+
         /// <summary>
         /// Builds one setting row. MyType picks the value control (Time, Drop, Toggle, Boot;
         /// anything else gets an error label), MyList is the comma-separated choice list, MyActual

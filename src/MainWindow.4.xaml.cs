@@ -33,6 +33,10 @@ namespace PowerBios
         public MainWindow()
         {
             InitializeComponent();
+            // The editor theme and the saved connections are set up before the window shows.
+            ApplyPowerShellDarkTheme();
+            LoadCredentialList();
+            ConnectionName.Text = GetLastComputer();
         }
     }
 }

@@ -168,10 +168,15 @@ public partial class MainWindow
 			// The family and model name are also copied into the header text blocks; the model
 			// text is read back just below.
 			Str_Model_Version.Text = text5;
+			Settings_PB.Full_Family_Version = text5;
 			string text6 = managementObject3.GetPropertyValue("Name").ToString();
 			alternate = !alternate;
 			AddMainItem("Machine Type Model", text6, alternate);
 			Str_Model_Name.Text = text6;
+			Settings_PB.Full_MTM_Name = text6;
+			// Same rule as CreateDico's catalogue choice: a type starting with 1 or 3 is a desktop.
+			Settings_PB.IsThinkPad = !text6.StartsWith("1") && !text6.StartsWith("3");
+			Tab_ThinkPad_Logo.Visibility = Settings_PB.IsThinkPad ? Visibility.Visible : Visibility.Collapsed;
 			string text7 = managementObject3.GetPropertyValue("IdentifyingNumber").ToString();
 			Settings_PB.Full_Serial_Number = text7;
 			alternate = !alternate;

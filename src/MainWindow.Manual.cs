@@ -34,6 +34,48 @@ namespace PowerBios
 {
     public partial class MainWindow : Window
     {
+        // Target host ("." for local) and credentials shared by every WMI query.
+        string strComputer;
+        ConnectionOptions options = new ConnectionOptions();
+        bool Check_Locale_Remote_Is_OK;
+        // Choice that waits in the confirmation box for Action_OK.
+        string ClickAction = "";
+        // Setting catalogue filled by CreateDico, keyed by WMI setting name.
+        Dictionary<string, GuiObj> GUIdict = new Dictionary<string, GuiObj>();
+
+        /// <summary>
+        /// Connects, then reads the password state, the system rows, the catalogue and the BIOS
+        /// settings. Shortcuts and the WMI area are locked while it runs; an error stops the
+        /// chain, is shown, and leaves the shortcuts usable again.
+        /// </summary>
+        private async void Load_WMI_Values()
+        {
+            Do_Check_Local_Remote();
+            if (!Check_Locale_Remote_Is_OK)
+            {
+                return;
+            }
+            F2Run.Text = "Yes";
+            Lock_Fn.Visibility = Visibility.Visible;
+            Lock_WMI.Visibility = Visibility.Visible;
+            try
+            {
+                CheckPasswordStatus();
+                await FeedMain();
+                CreateDico();
+                await ReadWmiBios();
+                FirstLaunch.Text = "No";
+            }
+            catch (Exception ex)
+            {
+                Loading_WMI.Visibility = Visibility.Collapsed;
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            F2Run.Text = "No";
+            Lock_Fn.Visibility = Visibility.Collapsed;
+            Lock_WMI.Visibility = Visibility.Collapsed;
+        }
+
         //Check state of connection method and data
         void Do_Check_Local_Remote()
         {

@@ -28,9 +28,42 @@ namespace PowerBios
     /// </summary>
     public partial class MainWindow : Window
     {
+        // Drag state shared by the mouse-down, move and up handlers of the order tiles.
+        WrapPanel SelectedWrap;
+        bool _isMoving, DeleteItem;
+        double _buttonPositionX, _buttonPositionY, deltaX, deltaY, offsetX, offsetY, EmptyPosition;
 
+        /// <summary>
+        /// Shows the ImgPrev restore image of one boot list while its order in "Actual_" differs
+        /// from the order read at load in "Read", and hides it when they match.
+        /// </summary>
+        private void CheckPrevious(string key)
+        {
+            var actual = DockPanelBios.FindName("Actual_" + key) as TextBlock;
+            var read = DockPanelBios.FindName("Read" + key) as TextBlock;
+            var prev = DockPanelBios.FindName("ImgPrev" + key) as Image;
+            prev.Visibility = actual.Text == read.Text ? Visibility.Hidden : Visibility.Visible;
+        }
 
-       
+        /// <summary>
+        /// Draws the element above its siblings by giving it the highest ZIndex of its panel.
+        /// </summary>
+        private void BringToFront(UIElement element)
+        {
+            var panel = VisualTreeHelper.GetParent(element) as Panel;
+            Panel.SetZIndex(element, panel.Children.Cast<UIElement>().Max(Panel.GetZIndex) + 1);
+        }
+
+        // Device tiles rest at full opacity and lighten under the pointer.
+        private void BootList_MouseEnter(object sender, MouseEventArgs e)
+        {
+            (sender as WrapPanel).Opacity = 0.7;
+        }
+        private void BootList_MouseLeave(object sender, MouseEventArgs e)
+        {
+            (sender as WrapPanel).Opacity = 1;
+        }
+
         /// <summary>
         /// Rebuilds the tiles of one boot list from its "Actual_" text; CanvasName must contain
         /// "Canvas", since replacing that word yields both the text block name and the key passed

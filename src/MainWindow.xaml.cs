@@ -27,6 +27,23 @@ namespace PowerBios
 {
     public partial class MainWindow : Window
     {
+        // Folder choices and the last computer are stored beside the saved credentials.
+        readonly string LastComputerRegistryPath = "SOFTWARE\\_PowerBios";
+        string _scriptComment, _scriptHeader, _scriptBody, _scriptFooter;
+        string _savedLogFolderText, _savedScriptPathText;
+        // One entry per SliderFontSize step (Minimum 0, Maximum 4 in MainWindow.xaml).
+        readonly (double Size, FontWeight Weight)[] _fontPresets =
+        {
+            (11, FontWeights.Normal), (12, FontWeights.Normal), (13, FontWeights.Normal),
+            (14, FontWeights.SemiBold), (16, FontWeights.SemiBold)
+        };
+        // Script editor and generator positions on the window's overlay canvas, matching the
+        // Canvas.Left/Top, Width and Height set for them in MainWindow.xaml.
+        readonly double ExpandWidth = 880;
+        readonly double NormalLeft = 905, NormalTop = 345, NormalWidth = 360, NormalHeight = 325;
+        readonly double ScriptGenExpandLeft = 905, ScriptGenExpandTop = 5, ScriptGenExpandWidth = 360, ScriptGenExpandHeight = 665;
+        readonly double ScriptGenNormalLeft = 905, ScriptGenNormalTop = 5, ScriptGenNormalWidth = 300, ScriptGenNormalHeight = 330;
+
         /// <summary>
         /// Returns the LastComputer value from the HKCU key, or null when the key or value is
         /// missing or any registry error is thrown.

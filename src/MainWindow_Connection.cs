@@ -28,6 +28,14 @@ namespace PowerBios
 {
     public partial class MainWindow : Window, global::System.Windows.Markup.IComponentConnector
     {
+        // Settings chosen for Apply_Settings (name, value), the script step number, and the CSV
+        // header that the global log starts with.
+        Dictionary<string, string> BiosItemDict = new Dictionary<string, string>();
+        int _stepCounter;
+        string _csvHeader;
+        // The same key that SaveCredential and LoadCredential write and read.
+        readonly string CredentialRegistryPath = "SOFTWARE\\_PowerBios\\Credentials";
+
         /// <summary>
         /// Shortcut keys call the same FnAction entries as the on-screen borders, but only while
         /// F2Run reads "No"; any other text there turns every shortcut off.
@@ -679,7 +687,7 @@ namespace PowerBios
                 // The chosen folder is stored for the next export, and the file is then opened
                 // with the shell's default handler for .txt files.
                 SaveExportPath(System.IO.Path.GetDirectoryName(saveFileDialog.FileName));
-                Process.Start(Settings_PB.ExportWmiItemFileName);
+                Process.Start(new ProcessStartInfo(Settings_PB.ExportWmiItemFileName) { UseShellExecute = true });
             }
         }
         /// <summary>

@@ -2,7 +2,7 @@
  * Counts the firmware settings that have a non-empty current value, using a WMI query on the
  * target computer, and builds the main table as text blocks in a wrap panel. FeedMain clears the
  * table and resets both progress bars. It shows the loading indicator and yields so WPF can draw
- * that state, then awaits SuiteFeedMain and sets the system bar to 100. Each call to AddMainItem
+ * that state, then awaits FeedMainAsync and sets the system bar to 100. Each call to AddMainItem
  * appends a 180-wide name cell followed by a 300-wide value cell, so successive calls lay out as
  * alternating name and value cells.
  */
@@ -77,7 +77,7 @@ namespace PowerBios
 
             await Task.Delay(10);
 
-            await SuiteFeedMain();
+            await FeedMainAsync();
 
             Progress_System.Value = 100;
             await RefreshUI();
