@@ -1,6 +1,6 @@
 /*
- * Stand-in for Microsoft.WindowsAPICodePack's CommonOpenFileDialog: WPF's own OpenFolderDialog
- * and OpenFileDialog do the picking.
+ * Stand-in for Microsoft.WindowsAPICodePack's CommonOpenFileDialog as PowerBios uses it, a folder
+ * picker only (every caller sets IsFolderPicker): WPF's own OpenFolderDialog does the picking.
  */
 using Microsoft.Win32;
 
@@ -22,19 +22,9 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         public CommonFileDialogResult ShowDialog()
         {
-            bool? picked;
-            if (IsFolderPicker)
-            {
-                var folders = new OpenFolderDialog { Title = Title, InitialDirectory = InitialDirectory };
-                picked = folders.ShowDialog();
-                FileName = folders.FolderName;
-            }
-            else
-            {
-                var files = new OpenFileDialog { Title = Title, InitialDirectory = InitialDirectory };
-                picked = files.ShowDialog();
-                FileName = files.FileName;
-            }
+            var dialog = new OpenFolderDialog { Title = Title, InitialDirectory = InitialDirectory };
+            bool? picked = dialog.ShowDialog();
+            FileName = dialog.FolderName;
             return picked == true ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
         }
     }

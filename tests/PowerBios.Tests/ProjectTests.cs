@@ -75,11 +75,11 @@ public class ProjectTests
         var dll = Directory.GetFiles(Path.Combine(Src, "bin"), "PowerBios.dll", SearchOption.AllDirectories).First();
         using var pe = new PEReader(File.OpenRead(dll));
         var md = pe.GetMetadataReader();
-        var names = md.ManifestResources.Select(h => md.GetString(md.GetManifestResource(h).Name)).ToList();
-        Assert.Contains("PowerBios.Resources.ThinkCentreList.csv", names);
-        Assert.Contains("PowerBios.Resources.ThinkPadList.csv", names);
+        var resources = md.ManifestResources.ToDictionary(h => md.GetString(md.GetManifestResource(h).Name), h => md.GetManifestResource(h));
+        Assert.Contains("PowerBios.Resources.ThinkCentreList.csv", resources.Keys);
+        Assert.Contains("PowerBios.Resources.ThinkPadList.csv", resources.Keys);
 
-        var g = md.GetManifestResource(md.ManifestResources.First(h => md.GetString(md.GetManifestResource(h).Name) == "PowerBios.g.resources"));
+        var g = resources["PowerBios.g.resources"];
         var block = pe.GetSectionData(pe.PEHeaders.CorHeader.ResourcesDirectory.RelativeVirtualAddress + (int)g.Offset).GetReader();
         var bytes = block.ReadBytes(block.ReadInt32());
         using var reader = new ResourceReader(new MemoryStream(bytes));
