@@ -81,7 +81,7 @@ namespace PowerBios
                         // The value is parsed locally when it carries an optional list, an
                         // exclusion list, belongs to a boot order item or is a date or time; every
                         // other item asks the firmware for its choices instead.
-                        if ((WmiActual.IndexOf("[Optional:") > 0) || (WmiItem.IndexOf("Boot Sequence") > 0) || (WmiItem.IndexOf("BootSequence") > 0) || (WmiItem.IndexOf("BootOrder") >= 0) || (WmiActual.IndexOf("[Excluded from boot order:") > 0) || IsDateTime)
+                        if ((WmiActual.IndexOf("[Optional:") > 0) || (WmiItem.IndexOf("Boot Sequence") > 0) || (WmiItem.IndexOf("BootSequence") > 0) || (WmiItem.IndexOf("BootOrder") > 0) || (WmiActual.IndexOf("[Excluded from boot order:") > 0) || IsDateTime)
                         {
                             // The ShowOnly marker is stripped from the value and recorded as
                             // WmiShowOnly "Yes", so it never reaches the displayed value.
@@ -93,7 +93,7 @@ namespace PowerBios
                             // one, otherwise IndexOutOfRangeException goes to the general catch.
                             string[] array2 = WmiActual.Split(new[] { ';' }, 2);
                             WmiActual = array2[0];
-                            if ((WmiItem.IndexOf("Boot Sequence") > 0) || (WmiItem.IndexOf("BootSequence") > 0) || (WmiItem.IndexOf("BootOrder") >= 0))
+                            if ((WmiItem.IndexOf("Boot Sequence") > 0) || (WmiItem.IndexOf("BootSequence") > 0) || (WmiItem.EndsWith("BootOrder")))
                             {
                                 // Current order plus excluded devices form the list: "USB:NVMe0"
                                 // with "[Excluded from boot order:PXE]" yields "USB,NVMe0,PXE".

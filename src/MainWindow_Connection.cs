@@ -210,10 +210,10 @@ namespace PowerBios
         /// <summary>
         /// Applies every entry of BiosItemDict to the target machine and builds the matching script
         /// in the same pass. The order is: connection check, optional supervisor password before
-        /// the settings, each SetBiosSetting call, optional password after the settings, then
-        /// SaveBiosSettings. Every script step increments _stepCounter and every call adds a CSV
-        /// column, so the script steps, the CSV header and the on-screen rows stay in the same
-        /// order.
+        /// the settings, each SetBiosSetting call, optional password after the settings,
+        /// SaveBiosSettings, then the optional supervisor password change. Every script step
+        /// increments _stepCounter and every call adds a CSV column, so the script steps, the CSV
+        /// header and the on-screen rows stay in the same order.
         /// </summary>
         private void Apply_Settings(object sender, RoutedEventArgs e)
         {
@@ -582,6 +582,71 @@ namespace PowerBios
                             ToolTip = text2
                         });
                     }
+                }
+            }
+            // The new supervisor password is set after the save, so the save still signs in with
+            // the current one. Outside opcode mode one SetBiosPassword call sends
+            // "pap,current,new,encoding[,layout]"; arg past its leading password is the
+            // ",encoding[,layout]" part. Opcode mode sends type, current, new and update in turn,
+            // with the same trailing semicolon rule as the admin password steps, and the last
+            // return is the step's result.
+            if (flag && CB_ChangeSuperPass.IsChecked.GetValueOrDefault())
+            {
+                string text6 = NewSuperPassReveal.Text;
+                string text7 = Settings_PB.IsThinkPad ? "" : ";";
+                string wmiClass = flag2 ? "Lenovo_WmiOpcodeInterface" : "Lenovo_SetBiosPassword";
+                string wmiMethod = flag2 ? "WmiOpcodeInterface" : "SetBiosPassword";
+                string[] parameters = flag2
+                    ? new[] { "WmiOpcodePasswordType:pap" + text7, "WmiOpcodePasswordCurrent01:" + text + text7, "WmiOpcodePasswordNew01:" + text6 + text7, "WmiOpcodePasswordSetUpdate" + text7 }
+                    : new[] { "pap," + text + "," + text6 + arg.Substring(text.Length) };
+                _stepCounter++;
+                _step.AppendLine("# STEP " + _stepCounter + " : Change Supervisor Password");
+                _step.AppendLine("$passObj = Get-CimInstance -ClassName " + wmiClass + " -Namespace root\\wmi");
+                foreach (string parameter in parameters)
+                {
+                    _step.AppendLine(
+                        "$result = Invoke-CimMethod -InputObject $passObj -MethodName " + wmiMethod + " -Arguments @{ Parameter = \"" +
+                        parameter + "\" }");
+                }
+                _step.AppendLine("$results += \"[STEP " + _stepCounter + "]\"");
+                _step.AppendLine("$results += \"Change Supervisor Password : \" + $result.return");
+                _step.AppendLine();
+                _csvHeader += ";ChangeSupervisorPassword";
+                try
+                {
+                    ObjectQuery wmiQuery5 = new ObjectQuery("SELECT * FROM " + wmiClass);
+                    using (ManagementObjectSearcher searcher5 = new ManagementObjectSearcher(managementScope, wmiQuery5))
+                    {
+                        foreach (ManagementObject managementObject5 in searcher5.Get())
+                        {
+                            string text2 = "";
+                            foreach (string parameter in parameters)
+                            {
+                                ManagementBaseObject methodParameters5 = managementObject5.GetMethodParameters(wmiMethod);
+                                methodParameters5["parameter"] = parameter;
+                                text2 = managementObject5.InvokeMethod(wmiMethod, methodParameters5, null)["return"] as string;
+                            }
+                            Label_Global_Save.Inlines.Add(new Run((Label_Global_Save.Inlines.Count > 0 ? "\n" : "") + "Change Supervisor Password  :"));
+                            if (Txt_Global_Save.Inlines.Count > 0)
+                            {
+                                Txt_Global_Save.Inlines.Add(new Run("\n"));
+                            }
+                            Run run5 = new Run(text2) { Foreground = text2 == "Success" ? Brushes.Green : Brushes.Red };
+                            if (text2 != "Success")
+                            {
+                                run5.ToolTip = text2;
+                                ToolTipService.SetInitialShowDelay(run5, 50);
+                                ToolTipService.SetBetweenShowDelay(run5, 10);
+                                ToolTipService.SetShowDuration(run5, 10000);
+                            }
+                            Txt_Global_Save.Inlines.Add(run5);
+                            Console.WriteLine(wmiMethod + " result: " + text2);
+                        }
+                    }
+                }
+                catch (Exception ex3)
+                {
+                    Console.WriteLine("Erreur " + wmiMethod + ": " + ex3.Message);
                 }
             }
             // Only after every WMI call has finished is the body handed over, followed by the

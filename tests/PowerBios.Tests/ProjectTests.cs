@@ -45,6 +45,16 @@ public class ProjectTests
         Assert.All(fields.Where(f => f[5] == "Boot"), f => Assert.Contains(f[3], bootSections));
     }
 
+    // An uncatalogued item goes to the unknown-item handler, where a date or time value stops
+    // the whole load; each one the load code names must be a Time row.
+    [Fact]
+    public void Date_and_time_items_named_by_the_load_code_are_catalogued()
+    {
+        var rows = Lines("ThinkCentreList.csv").Concat(Lines("ThinkPadList.csv")).Select(l => l.Split(';')).ToList();
+        foreach (Match m in Regex.Matches(Code, "WmiItem == \"([^\"]+)\""))
+            Assert.Contains(rows, f => f[0] == m.Groups[1].Value && f[5] == "Time");
+    }
+
     [Fact]
     public void Every_menu_has_its_tab_and_counter()
     {
