@@ -153,8 +153,8 @@ namespace PowerBios
                             if (wmiItem.ToUpper().Contains("RESERVED")) { WmiErrorCount--; continue; }
 
                             // With IsThinkPad set, choices come from GetBiosSelections; otherwise
-                            // they are parsed from the value's optional suffix, which needs a
-                            // semicolon.
+                            // they are parsed from the value's optional suffix, and a value with
+                            // no semicolon gets an empty list.
                             if (Settings_PB.IsThinkPad)
                             {
                                 ManagementScope scope = new ManagementScope(@"\\" + strComputer + "\\root\\WMI", options);
@@ -175,7 +175,7 @@ namespace PowerBios
                                 string[] array1;
                                 array1 = wmiActual.Split(new[] { ';' }, 2);
                                 wmiActual = array1[0];
-                                WmiList = array1[1].Replace("[Optional:", "").Replace("]", "").Replace(":", ",");
+                                WmiList = array1.Length > 1 ? array1[1].Replace("[Optional:", "").Replace("]", "").Replace(":", ",") : "";
                             }
 
                             // Registering the item means a later occurrence of the same name finds

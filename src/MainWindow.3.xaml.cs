@@ -75,13 +75,15 @@ namespace PowerBios
                 // which makes the layout regions visible.
                 if(TestMode)
                     theMenu.Background = Brushes.LightBlue;
-                // Placeholder that is replaced whenever a section panel is found or created below.
-                WrapPanel mySubMenu = new WrapPanel();
+                // The menu itself holds an item with no section; it is replaced whenever a section
+                // panel is found or created below.
+                WrapPanel mySubMenu = theMenu;
 
                 // Submenu and title names replace characters with underscores rather than deleting
-                // them, so "Power Management" maps to the panel name Wrap_Power_Management.
-                // SubMenuHeightdict, by contrast, is keyed by the raw MySubMenu text.
-                string MySubMenuName = MySubMenu.Replace(" ", "_").Replace("®", "_").Replace("™", "_").Replace("/", "_").Replace("-", "_");
+                // them, and a submenu name starts with its menu, so "Power Management" in menu
+                // Config maps to the panel name Wrap_Config_Power_Management and to the same
+                // SubMenuHeightdict key.
+                string MySubMenuName = MyMenu + "_" + MySubMenu.Replace(" ", "_").Replace("®", "_").Replace("™", "_").Replace("/", "_").Replace("-", "_");
                 // Reuse check: the first item of a submenu creates and registers the panel under
                 // this name, and later items of the same submenu find it here and are added to it.
                 var tmpSubMenu = StackPanelBios.FindName("Wrap_" + MySubMenuName);
@@ -182,7 +184,7 @@ namespace PowerBios
                         // Starts the section's height total with 23 for the header. Add throws on
                         // an existing key, so this depends on no panel named Wrap_<name> having
                         // been found for this submenu earlier.
-                        SubMenuHeightdict.Add(MySubMenu, 23);
+                        SubMenuHeightdict.Add(MySubMenuName, 23);
 
                         // From here on the item's row is built into the new section.
                         mySubMenu = submenuborder;
@@ -257,7 +259,7 @@ namespace PowerBios
                             myTitle.Background = Brushes.LightYellow;
                         // Each new heading adds 23 to the section's height total.
                         if (MySubMenu.Length > 0)
-                            SubMenuHeightdict[MySubMenu] += 23;
+                            SubMenuHeightdict[MySubMenuName] += 23;
                         myTitle.Width = 250;
                         myTitle.HorizontalAlignment = HorizontalAlignment.Left;
                         myTitle.VerticalAlignment = VerticalAlignment.Bottom;
@@ -285,9 +287,10 @@ namespace PowerBios
                             mySubMenu.Children.Add(tmpNameBlock);
                         }
                         else {
-                            // Outside a section the heading goes straight into the menu and no
-                            // marker is created.
+                            // Outside a section the heading and its marker go straight into the
+                            // menu.
                             theMenu.Children.Add(myTitle);
+                            theMenu.Children.Add(tmpNameBlock);
                         }
                     }
 
@@ -363,7 +366,7 @@ namespace PowerBios
                 // ShowHelp; labels placed directly in the menu use ShowItemHelp instead.
                 if (MySubMenu.Length > 0)
                 {
-                    SubMenuHeightdict[MySubMenu] += 20;
+                    SubMenuHeightdict[MySubMenuName] += 20;
                     itemTitle.MouseLeftButtonDown += ShowHelp;
                 }
                 else { itemTitle.MouseLeftButtonDown += ShowItemHelp; }
@@ -422,7 +425,7 @@ namespace PowerBios
                 // collapsed.
                 if (MySubMenu.Length > 0)
                 {
-                    SubMenuHeightdict[MySubMenu] += 5;
+                    SubMenuHeightdict[MySubMenuName] += 5;
                     itemHelp.MouseLeftButtonDown += ShowHelp;
                 }
                 else
@@ -637,7 +640,7 @@ namespace PowerBios
 
                         // Adds the editor's 310 pixels to the section total. MySubMenu must be
                         // non-empty here, since the indexer throws for a key that was never added.
-                        SubMenuHeightdict[MySubMenu] += 310;
+                        SubMenuHeightdict[MySubMenuName] += 310;
 
                         mySubMenu.Children.Add(GridBoot);
 
@@ -1063,7 +1066,7 @@ namespace PowerBios
                     // Stores the section's running height in the panel's Tag, overwriting the
                     // previous total after each item. Example: header 23 + heading 23 + one item's
                     // label 20 and help 5 gives 71; a boot item adds a further 310.
-                    mySubMenu.Tag = SubMenuHeightdict[MySubMenu];
+                    mySubMenu.Tag = SubMenuHeightdict[MySubMenuName];
                 }
 
             }

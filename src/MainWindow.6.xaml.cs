@@ -415,8 +415,8 @@ public partial class MainWindow
 			// values to "#N/A", even if only one was missing.
 			try
 			{
-				text18 = managementObject7.GetPropertyValue("L2CacheSize").ToString() + " Mo";
-				text19 = managementObject7.GetPropertyValue("L3CacheSize").ToString() + " Mo";
+				text18 = managementObject7.GetPropertyValue("L2CacheSize").ToString() + " Ko";
+				text19 = managementObject7.GetPropertyValue("L3CacheSize").ToString() + " Ko";
 			}
 			catch
 			{
@@ -424,8 +424,8 @@ public partial class MainWindow
 				text19 = "#N/A";
 			}
 			string text20 = managementObject7.GetPropertyValue("NumberOfCores").ToString() + " Core / " + managementObject7.GetPropertyValue("NumberOfLogicalProcessors").ToString() + " Thread";
-			// The speed row carries the caches after a comma, for example "2.40 GHz,L2 : 1024 Mo -
-			// L3 : 8192 Mo". The CPU branches leave text4 empty for "Other" names, so that row
+			// The speed row carries the caches after a comma, for example "2.40 GHz,L2 : 1024 Ko -
+			// L3 : 8192 Ko". The CPU branches leave text4 empty for "Other" names, so that row
 			// starts with the comma.
 			text4 = text4 + ",L2 : " + text18 + " - L3 : " + text19;
 			alternate = !alternate;

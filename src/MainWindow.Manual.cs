@@ -830,11 +830,12 @@ namespace PowerBios
             var mainOT = StackPanelBios.FindName("Count_Tab_" + GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_Menu) as TextBlock;
 
             // Submenu names become element-name suffixes by replacing spaces, "®", "™", "/" and
-            // "-" with underscores; for example, "Power / Sleep" becomes "Power___Sleep". An empty
-            // submenu skips the submenu counter.
+            // "-" with underscores; for example, "Power / Sleep" becomes "Power___Sleep". The
+            // counter's name starts with the menu, as CreateBiosItem names it. An empty submenu
+            // skips the submenu counter.
             var SubName = GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_SubMenu.Replace(" ", "_").Replace("®", "_").Replace("™", "_").Replace("/", "_").Replace("-","_");
-            var subOD = StackPanelBios.FindName("Border_Count_" + SubName) as Border;
-            var subOT = StackPanelBios.FindName("Count_" + SubName) as TextBlock;
+            var subOD = StackPanelBios.FindName("Border_Count_" + GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_Menu + "_" + SubName) as Border;
+            var subOT = StackPanelBios.FindName("Count_" + GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_Menu + "_" + SubName) as TextBlock;
 
             // On CheckBox Selected :
             if (cb.IsChecked == true)

@@ -133,11 +133,9 @@ namespace PowerBios
                     {
                         var x = (s as TextBlock).Parent as WrapPanel;
                         var d = x.Tag.ToString();
-                        // Removes the device with one neighbouring colon: ":"+d covers middle and
-                        // last entries, d+":" covers the first, and the bare replace covers a lone
-                        // entry, so "A:B:C" without B gives "A:C". Replace works on substrings and
-                        // removes every occurrence.
-                        MyActualBootorder.Text = MyActualBootorder.Text.Replace(":" + d, "").Replace(d + ":", "").Replace(d, "");
+                        // Drops the entry equal to the device and joins the rest, so "A:B:C"
+                        // without B gives "A:C"; entries that only contain its name stay.
+                        MyActualBootorder.Text = string.Join(":", MyActualBootorder.Text.Split(':').Where(entry => entry != d));
                         // Both views are rebuilt: the tiles to drop this one, and the device
                         // panels so the removed device is no longer dimmed.
                         FeedBoot(ActualCanvas.Name);
@@ -270,9 +268,8 @@ namespace PowerBios
                 bool alreadyinCurrent;
                 bool ld;
                 int curPosition = -1;
-                // Colon-joined names that belong in the other panel. Membership is a substring
-                // search in this whole string rather than a split, so an item counts when its text
-                // occurs anywhere inside it.
+                // Colon-joined names that belong in the other panel; an item belongs when it
+                // equals one of them.
                 string OtherDevice = "ON-PREMISE:HDD2:HDD3:HDD4:ATAPICD1:ATAPICD2:USBFDD:OtherHDD:OtherCD:NODEV:M.2 Drive 2:Other Device:USB FDD:Network 2:Network 3:Network 4:Network 5:Network 6:Network 7:Network 8:SATA 2:SATA 3:SATA 4";
 
                 foreach (var item in HistList.Text.ToString().Split(','))
@@ -280,10 +277,9 @@ namespace PowerBios
                     alreadyinCurrent = false;
                     ld = false;
                     curPosition += 1;
-                    // Also a substring test, so a device counts as present when its name appears
-                    // anywhere in the colon-separated order.
-                    if (CurrentListmodel.Text.Contains(item)) { alreadyinCurrent = true; }
-                    if (OtherDevice.Contains(item)) { ld = true; }
+                    // A device is present when it equals one entry of the colon-separated order.
+                    if (CurrentListmodel.Text.Split(':').Contains(item)) { alreadyinCurrent = true; }
+                    if (OtherDevice.Split(':').Contains(item)) { ld = true; }
 
                     var p = new WrapPanel();
                     p.Orientation = System.Windows.Controls.Orientation.Horizontal;
@@ -415,6 +411,8 @@ namespace PowerBios
             deltaX = position.X - _buttonPositionX;
             deltaY = position.Y - _buttonPositionY;
             this._isMoving = true;
+            // The tile keeps the mouse until EndMove, so a release off the tile still ends the drag.
+            SelectedWrap.CaptureMouse();
         }
 
         /// <summary>
@@ -447,8 +445,8 @@ namespace PowerBios
             // cannot be dragged further up.
             if (position.Y < 0) { offsetY = (0 - deltaY) - _buttonPositionY; }
             // Past Y 285 the drag ends at once; DeleteItem is still false at this point, so
-            // EndMove places the tile rather than removing it.
-            if (position.Y > 285) { EndMove(sender); }
+            // EndMove places the tile rather than removing it, and the rebuilt tiles stay put.
+            if (position.Y > 285) { EndMove(sender); return; }
             // A pointer strictly between 240 and 285 marks the tile for removal on release.
             if (position.Y > 240 && position.Y < 285) { DeleteItem = true; }
             // The transform moves only the drawing; Canvas.Top keeps the start slot until EndMove.
@@ -502,9 +500,9 @@ namespace PowerBios
             {
                 _isMoving = false;
                 var actItem = DockPanelBios.FindName(p.Name.Replace("Canvas", "Actual_"));
-                // Uses the same one-separator removal as the "x" glyph; nothing changes when no
+                // Uses the same whole-entry removal as the "x" glyph; nothing changes when no
                 // "Actual_" TextBlock exists for this canvas.
-                if (actItem is TextBlock) { var tx = actItem as TextBlock; var d = SelectedWrap.Tag.ToString(); tx.Text = tx.Text.Replace(":" + d, "").Replace(d + ":", "").Replace(d, ""); FeedBoot(p.Name); FeedDeviceBoot(p.Name.Replace("Canvas", "")); }
+                if (actItem is TextBlock) { var tx = actItem as TextBlock; var d = SelectedWrap.Tag.ToString(); tx.Text = string.Join(":", tx.Text.Split(':').Where(entry => entry != d)); FeedBoot(p.Name); FeedDeviceBoot(p.Name.Replace("Canvas", "")); }
             }
             else
             {
@@ -547,6 +545,7 @@ namespace PowerBios
             // Runs for both outcomes, after the string has been rewritten, so CheckPrevious gets
             // the final order.
             CheckPrevious(p.Name.Replace("Canvas", ""));
+            SelectedWrap.ReleaseMouseCapture();
         }
 
         /// <summary>

@@ -272,6 +272,11 @@ namespace PowerBios
                 TxtScriptPath.Foreground = Brushes.Red;
             }
         }
+        // A press released off the button gives no click, so the stashed text comes back here.
+        private void BtnBrowsePath_LostMouseCapture(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            if (TxtScriptPath.Text == "Searching saved path...") { TxtScriptPath.Text = _savedScriptPathText; TxtScriptPath.Foreground = Brushes.Black; }
+        }
                 private void BtnBrowsePath_Click(object sender, RoutedEventArgs e)
                 {
                      var dialog = new CommonOpenFileDialog();
@@ -283,9 +288,9 @@ namespace PowerBios
                     {
                         bool dirExists = Directory.Exists(lastPath);
                         // The stashed text and normal colour come back before the dialog opens,
-                        // because ShowDialog blocks until the user closes it.
-                        TxtScriptPath.Text = _savedScriptPathText;
-                        TxtScriptPath.Foreground = Brushes.Black;
+                        // because ShowDialog blocks until the user closes it; a keyboard click
+                        // stashed nothing and keeps the text.
+                        if (TxtScriptPath.Text == "Searching saved path...") { TxtScriptPath.Text = _savedScriptPathText; TxtScriptPath.Foreground = Brushes.Black; }
                         if (dirExists)
                         {
                             dialog.InitialDirectory = lastPath;
@@ -442,9 +447,8 @@ namespace PowerBios
             {
                 bool dirExists = Directory.Exists(lastPath);
                 // Assigning the text fires TxtLogFolder_TextChanged, which regenerates the footer
-                // with the restored folder.
-                TxtLogFolder.Text = _savedLogFolderText;
-                TxtLogFolder.Foreground = Brushes.Black;
+                // with the restored folder; a keyboard click stashed nothing and keeps the text.
+                if (TxtLogFolder.Text == "Searching saved path...") { TxtLogFolder.Text = _savedLogFolderText; TxtLogFolder.Foreground = Brushes.Black; }
                 if (dirExists)
                 {
                     dialog.InitialDirectory = lastPath;
@@ -479,6 +483,10 @@ namespace PowerBios
                 TxtLogFolder.Foreground = Brushes.Red;
             }
        
+        }
+        private void BtnBrowseLogFolder_LostMouseCapture(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            if (TxtLogFolder.Text == "Searching saved path...") { TxtLogFolder.Text = _savedLogFolderText; TxtLogFolder.Foreground = Brushes.Black; }
         }
 
         private string GetSavedLogPath()
