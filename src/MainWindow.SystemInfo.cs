@@ -101,15 +101,15 @@ public partial class MainWindow
 		{
 			// strComputer forms the host part of the namespace path; for example, "PC01" gives
 			// \\PC01\root\Intel_ME.
-			ManagementScope managementScope = new ManagementScope("\\\\" + strComputer + "\\root\\Intel_ME", options);
-			managementScope.Connect();
-			ObjectQuery objectQuery = new ObjectQuery("SELECT FWVersion FROM ME_System");
-			ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(managementScope, objectQuery);
-			foreach (ManagementObject managementObject in managementObjectSearcher.Get())
+			ManagementScope meScope = new ManagementScope("\\\\" + strComputer + "\\root\\Intel_ME", options);
+			meScope.Connect();
+			ObjectQuery meQuery = new ObjectQuery("SELECT FWVersion FROM ME_System");
+			ManagementObjectSearcher meSearcher = new ManagementObjectSearcher(meScope, meQuery);
+			foreach (ManagementObject meSystem in meSearcher.Get())
 			{
 				// If several instances come back, each one overwrites the last, so only the final
 				// FWVersion is kept.
-				meVersion = managementObject.GetPropertyValue("FWVersion").ToString();
+				meVersion = meSystem.GetPropertyValue("FWVersion").ToString();
 			}
 		}
 		catch
@@ -122,30 +122,30 @@ public partial class MainWindow
 		// and the exception reaches its caller.
 		ManagementScope scope = new ManagementScope("\\\\" + strComputer + "\\root\\CIMV2", options);
 		scope.Connect();
-		ObjectQuery objectQuery2 = new ObjectQuery("SELECT SMBIOSBIOSVersion, ReleaseDate, EmbeddedControllerMajorVersion, EmbeddedControllerMinorVersion FROM Win32_BIOS");
-		ManagementObjectSearcher managementObjectSearcher2 = new ManagementObjectSearcher(scope, objectQuery2);
-		foreach (ManagementObject managementObject2 in managementObjectSearcher2.Get())
+		ObjectQuery biosQuery = new ObjectQuery("SELECT SMBIOSBIOSVersion, ReleaseDate, EmbeddedControllerMajorVersion, EmbeddedControllerMinorVersion FROM Win32_BIOS");
+		ManagementObjectSearcher biosSearcher = new ManagementObjectSearcher(scope, biosQuery);
+		foreach (ManagementObject bios in biosSearcher.Get())
 		{
 			// Strips the word "Version" and trims; "Version 1.23" becomes "1.23". The result is
 			// also stored in Settings_PB.
-			string text2 = managementObject2.GetPropertyValue("SMBIOSBIOSVersion").ToString().Replace("Version", "")
+			string biosVersion = bios.GetPropertyValue("SMBIOSBIOSVersion").ToString().Replace("Version", "")
 				.Trim();
-			Settings_PB.Full_Bios_Version = text2;
+			Settings_PB.Full_Bios_Version = biosVersion;
 			alternate = !alternate;
-			AddMainItem("UEFI BIOS Version", text2, alternate);
-			string text3 = managementObject2.GetPropertyValue("ReleaseDate").ToString();
+			AddMainItem("UEFI BIOS Version", biosVersion, alternate);
+			string biosDate = bios.GetPropertyValue("ReleaseDate").ToString();
 			// ReleaseDate is a CIM datetime such as "20230115000000.000000+000"; the first eight
 			// characters are split into "2023-01-15". A string shorter than eight characters would
 			// throw here.
-			text3 = text3.Substring(0, 4) + "-" + text3.Substring(4, 2) + "-" + text3.Substring(6, 2);
-			Settings_PB.Full_Bios_Date = text3;
+			biosDate = biosDate.Substring(0, 4) + "-" + biosDate.Substring(4, 2) + "-" + biosDate.Substring(6, 2);
+			Settings_PB.Full_Bios_Date = biosDate;
 			alternate = !alternate;
-			AddMainItem("UEFI BIOS Date (Y-M-D)", text3, alternate);
+			AddMainItem("UEFI BIOS Date (Y-M-D)", biosDate, alternate);
 			// Joins the two embedded controller numbers with a dot; major 1 and minor 15 give
 			// "1.15".
-			string text4 = managementObject2.GetPropertyValue("EmbeddedControllerMajorVersion").ToString() + "." + managementObject2.GetPropertyValue("EmbeddedControllerMinorVersion").ToString();
+			string ecVersion = bios.GetPropertyValue("EmbeddedControllerMajorVersion").ToString() + "." + bios.GetPropertyValue("EmbeddedControllerMinorVersion").ToString();
 			alternate = !alternate;
-			AddMainItem("Embedded Controller Version", text4, alternate);
+			AddMainItem("Embedded Controller Version", ecVersion, alternate);
 			// The ME row is added inside the BIOS loop, so it appears only if Win32_BIOS returned
 			// an instance.
 			if (meVersion != "")
@@ -158,326 +158,326 @@ public partial class MainWindow
 		await RefreshUI();
 		// Read during the product query but shown only after the storage rows further down.
 		string uuid = "";
-		ObjectQuery objectQuery3 = new ObjectQuery("SELECT Version, Name, IdentifyingNumber, UUID FROM Win32_ComputerSystemProduct");
-		ManagementObjectSearcher managementObjectSearcher3 = new ManagementObjectSearcher(scope, objectQuery3);
-		foreach (ManagementObject managementObject3 in managementObjectSearcher3.Get())
+		ObjectQuery productQuery = new ObjectQuery("SELECT Version, Name, IdentifyingNumber, UUID FROM Win32_ComputerSystemProduct");
+		ManagementObjectSearcher productSearcher = new ManagementObjectSearcher(scope, productQuery);
+		foreach (ManagementObject product in productSearcher.Get())
 		{
-			string text5 = managementObject3.GetPropertyValue("Version").ToString();
+			string family = product.GetPropertyValue("Version").ToString();
 			alternate = !alternate;
-			AddMainItem("System Family", text5, alternate);
+			AddMainItem("System Family", family, alternate);
 			// The family and model name are also copied into the header text blocks; the model
 			// text is read back just below.
-			Str_Model_Version.Text = text5;
-			Settings_PB.Full_Family_Version = text5;
-			string text6 = managementObject3.GetPropertyValue("Name").ToString();
+			Str_Model_Version.Text = family;
+			Settings_PB.Full_Family_Version = family;
+			string machineTypeModel = product.GetPropertyValue("Name").ToString();
 			alternate = !alternate;
-			AddMainItem("Machine Type Model", text6, alternate);
-			Str_Model_Name.Text = text6;
-			Settings_PB.Full_MTM_Name = text6;
+			AddMainItem("Machine Type Model", machineTypeModel, alternate);
+			Str_Model_Name.Text = machineTypeModel;
+			Settings_PB.Full_MTM_Name = machineTypeModel;
 			// Same rule as CreateDico's catalogue choice: a type starting with 1 or 3 is a desktop.
-			Settings_PB.IsThinkPad = !text6.StartsWith("1") && !text6.StartsWith("3");
+			Settings_PB.IsThinkPad = !machineTypeModel.StartsWith("1") && !machineTypeModel.StartsWith("3");
 			Tab_ThinkPad_Logo.Visibility = Settings_PB.IsThinkPad ? Visibility.Visible : Visibility.Collapsed;
-			string text7 = managementObject3.GetPropertyValue("IdentifyingNumber").ToString();
-			Settings_PB.Full_Serial_Number = text7;
+			string serialNumber = product.GetPropertyValue("IdentifyingNumber").ToString();
+			Settings_PB.Full_Serial_Number = serialNumber;
 			alternate = !alternate;
-			AddMainItem("System unit Serial Number", text7, alternate);
-			uuid = managementObject3.GetPropertyValue("UUID").ToString();
+			AddMainItem("System unit Serial Number", serialNumber, alternate);
+			uuid = product.GetPropertyValue("UUID").ToString();
 		}
 		// Takes the first four characters of the model name, for example "ABCD1234" becomes
 		// "ABCD". A name shorter than four characters throws.
-		string text = Str_Model_Name.Text.Substring(0, 4);
+		string modelPrefix = Str_Model_Name.Text.Substring(0, 4);
 		// Appends the prefix to the comma-separated TxtCondModel list only if it is not already
 		// contained there, so repeated loads don't duplicate it.
-		if (!TxtCondModel.Text.Contains(text))
+		if (!TxtCondModel.Text.Contains(modelPrefix))
 		{
 			if (string.IsNullOrEmpty(TxtCondModel.Text))
 			{
-				TxtCondModel.Text = text;
+				TxtCondModel.Text = modelPrefix;
 			}
 			else
 			{
-				TxtCondModel.Text = TxtCondModel.Text + ", " + text;
+				TxtCondModel.Text = TxtCondModel.Text + ", " + modelPrefix;
 			}
 		}
 		string boardVersion = "";
-		ObjectQuery objectQuery4 = new ObjectQuery("SELECT Version, SerialNumber FROM Win32_BaseBoard");
-		ManagementObjectSearcher managementObjectSearcher4 = new ManagementObjectSearcher(scope, objectQuery4);
-		foreach (ManagementObject managementObject4 in managementObjectSearcher4.Get())
+		ObjectQuery boardQuery = new ObjectQuery("SELECT Version, SerialNumber FROM Win32_BaseBoard");
+		ManagementObjectSearcher boardSearcher = new ManagementObjectSearcher(scope, boardQuery);
+		foreach (ManagementObject board in boardSearcher.Get())
 		{
 			// Kept for the "Preinstalled OS License" row near the end, so this query must run
 			// before that row is built.
-			boardVersion = managementObject4.GetPropertyValue("Version").ToString();
-			string text8 = managementObject4.GetPropertyValue("SerialNumber").ToString();
+			boardVersion = board.GetPropertyValue("Version").ToString();
+			string boardSerial = board.GetPropertyValue("SerialNumber").ToString();
 			alternate = !alternate;
-			AddMainItem("System board Serial Number", text8, alternate);
+			AddMainItem("System board Serial Number", boardSerial, alternate);
 		}
-		ObjectQuery objectQuery5 = new ObjectQuery("SELECT SMBIOSAssetTag, ChassisTypes FROM Win32_SystemEnclosure");
-		ManagementObjectSearcher managementObjectSearcher5 = new ManagementObjectSearcher(scope, objectQuery5);
-		foreach (ManagementObject managementObject5 in managementObjectSearcher5.Get())
+		ObjectQuery enclosureQuery = new ObjectQuery("SELECT SMBIOSAssetTag, ChassisTypes FROM Win32_SystemEnclosure");
+		ManagementObjectSearcher enclosureSearcher = new ManagementObjectSearcher(scope, enclosureQuery);
+		foreach (ManagementObject enclosure in enclosureSearcher.Get())
 		{
-			string text9 = managementObject5.GetPropertyValue("SMBIOSAssetTag").ToString();
+			string assetTag = enclosure.GetPropertyValue("SMBIOSAssetTag").ToString();
 			alternate = !alternate;
-			AddMainItem("Asset Tag", text9, alternate);
+			AddMainItem("Asset Tag", assetTag, alternate);
 			// Only the first entry of the ChassisTypes array is used, so an empty array would
 			// throw.
-			string text11 = ((short[])managementObject5.Properties["ChassisTypes"].Value)[0].ToString();
-			string text12;
+			string chassisCode = ((short[])enclosure.Properties["ChassisTypes"].Value)[0].ToString();
+			string chassisType;
 			// Maps the numeric chassis code to "code,(label)"; for example "10" gives
 			// "10,(Notebook)", and any code outside 1–36 falls back to "(Unknown)".
-			switch (text11)
+			switch (chassisCode)
 			{
 				case "1":
-					text12 = text11 + ",(Other)";
+					chassisType = chassisCode + ",(Other)";
 					break;
 				case "2":
-					text12 = text11 + ",(Unknown)";
+					chassisType = chassisCode + ",(Unknown)";
 					break;
 				case "3":
-					text12 = text11 + ",(Desktop)";
+					chassisType = chassisCode + ",(Desktop)";
 					break;
 				case "4":
-					text12 = text11 + ",(Low Profile Desktop)";
+					chassisType = chassisCode + ",(Low Profile Desktop)";
 					break;
 				case "5":
-					text12 = text11 + ",(Pizza Box)";
+					chassisType = chassisCode + ",(Pizza Box)";
 					break;
 				case "6":
-					text12 = text11 + ",(Mini Tower)";
+					chassisType = chassisCode + ",(Mini Tower)";
 					break;
 				case "7":
-					text12 = text11 + ",(Tower)";
+					chassisType = chassisCode + ",(Tower)";
 					break;
 				case "8":
-					text12 = text11 + ",(Portable)";
+					chassisType = chassisCode + ",(Portable)";
 					break;
 				case "9":
-					text12 = text11 + ",(Laptop)";
+					chassisType = chassisCode + ",(Laptop)";
 					break;
 				case "10":
-					text12 = text11 + ",(Notebook)";
+					chassisType = chassisCode + ",(Notebook)";
 					break;
 				case "11":
-					text12 = text11 + ",(Hand Held)";
+					chassisType = chassisCode + ",(Hand Held)";
 					break;
 				case "12":
-					text12 = text11 + ",(Docking Station)";
+					chassisType = chassisCode + ",(Docking Station)";
 					break;
 				case "13":
-					text12 = text11 + ",(All in One)";
+					chassisType = chassisCode + ",(All in One)";
 					break;
 				case "14":
-					text12 = text11 + ",(Sub Notebook)";
+					chassisType = chassisCode + ",(Sub Notebook)";
 					break;
 				case "15":
-					text12 = text11 + ",(Space-saving)";
+					chassisType = chassisCode + ",(Space-saving)";
 					break;
 				case "16":
-					text12 = text11 + ",(Lunch Box)";
+					chassisType = chassisCode + ",(Lunch Box)";
 					break;
 				case "17":
-					text12 = text11 + ",(Main Server Chassis)";
+					chassisType = chassisCode + ",(Main Server Chassis)";
 					break;
 				case "18":
-					text12 = text11 + ",(Expansion Chassis)";
+					chassisType = chassisCode + ",(Expansion Chassis)";
 					break;
 				case "19":
-					text12 = text11 + ",(SubChassis)";
+					chassisType = chassisCode + ",(SubChassis)";
 					break;
 				case "20":
-					text12 = text11 + ",(Bus Expansion Chassis)";
+					chassisType = chassisCode + ",(Bus Expansion Chassis)";
 					break;
 				case "21":
-					text12 = text11 + ",(Peripheral Chassis)";
+					chassisType = chassisCode + ",(Peripheral Chassis)";
 					break;
 				case "22":
-					text12 = text11 + ",(RAID Chassis)";
+					chassisType = chassisCode + ",(RAID Chassis)";
 					break;
 				case "23":
-					text12 = text11 + ",(Rack Mount Chassis)";
+					chassisType = chassisCode + ",(Rack Mount Chassis)";
 					break;
 				case "24":
-					text12 = text11 + ",(Sealed-case PC)";
+					chassisType = chassisCode + ",(Sealed-case PC)";
 					break;
 				case "25":
-					text12 = text11 + ",(Multi-system chassis)";
+					chassisType = chassisCode + ",(Multi-system chassis)";
 					break;
 				case "26":
-					text12 = text11 + ",(Compact PCI)";
+					chassisType = chassisCode + ",(Compact PCI)";
 					break;
 				case "27":
-					text12 = text11 + ",(Advanced TCA)";
+					chassisType = chassisCode + ",(Advanced TCA)";
 					break;
 				case "28":
-					text12 = text11 + ",(Blade)";
+					chassisType = chassisCode + ",(Blade)";
 					break;
 				case "29":
-					text12 = text11 + ",(Blade Enclosure)";
+					chassisType = chassisCode + ",(Blade Enclosure)";
 					break;
 				case "30":
-					text12 = text11 + ",(Tablet)";
+					chassisType = chassisCode + ",(Tablet)";
 					break;
 				case "31":
-					text12 = text11 + ",(Convertible)";
+					chassisType = chassisCode + ",(Convertible)";
 					break;
 				case "32":
-					text12 = text11 + ",(Detachable)";
+					chassisType = chassisCode + ",(Detachable)";
 					break;
 				case "33":
-					text12 = text11 + ",(IoT Gateway)";
+					chassisType = chassisCode + ",(IoT Gateway)";
 					break;
 				case "34":
-					text12 = text11 + ",(Embedded PC)";
+					chassisType = chassisCode + ",(Embedded PC)";
 					break;
 				case "35":
-					text12 = text11 + ",(Mini PC)";
+					chassisType = chassisCode + ",(Mini PC)";
 					break;
 				case "36":
-					text12 = text11 + ",(Stick PC)";
+					chassisType = chassisCode + ",(Stick PC)";
 					break;
 				default:
-					text12 = text11 + ",(Unknown)";
+					chassisType = chassisCode + ",(Unknown)";
 					break;
 			}
 			alternate = !alternate;
-			AddMainItem("Chassis Type", text12, alternate);
+			AddMainItem("Chassis Type", chassisType, alternate);
 		}
 		Progress_System.Value = 45.0;
 		await RefreshUI();
-		ObjectQuery objectQuery7 = new ObjectQuery("SELECT Name, MaxClockSpeed, L2CacheSize, L3CacheSize, NumberOfCores, NumberOfLogicalProcessors FROM Win32_Processor");
-		ManagementObjectSearcher managementObjectSearcher7 = new ManagementObjectSearcher(scope, objectQuery7);
-		foreach (ManagementObject managementObject7 in managementObjectSearcher7.Get())
+		ObjectQuery processorQuery = new ObjectQuery("SELECT Name, MaxClockSpeed, L2CacheSize, L3CacheSize, NumberOfCores, NumberOfLogicalProcessors FROM Win32_Processor");
+		ManagementObjectSearcher processorSearcher = new ManagementObjectSearcher(scope, processorQuery);
+		foreach (ManagementObject processor in processorSearcher.Get())
 		{
-			string text2 = managementObject7.GetPropertyValue("Name").ToString();
-			string text3 = "";
-			string text4 = "";
-			string text5 = "Other";
+			string cpuName = processor.GetPropertyValue("Name").ToString();
+			string cpuType = "";
+			string cpuSpeed = "";
+			string vendor = "Other";
 			// The vendor is chosen by substring. Because the INTEL check runs second, a name
 			// containing both markers ends up in the INTEL branch.
-			if (text2.IndexOf("AMD", StringComparison.CurrentCultureIgnoreCase) != -1)
+			if (cpuName.IndexOf("AMD", StringComparison.CurrentCultureIgnoreCase) != -1)
 			{
-				text5 = "AMD";
+				vendor = "AMD";
 			}
-			if (text2.IndexOf("INTEL", StringComparison.CurrentCultureIgnoreCase) != -1)
+			if (cpuName.IndexOf("INTEL", StringComparison.CurrentCultureIgnoreCase) != -1)
 			{
-				text5 = "INTEL";
+				vendor = "INTEL";
 			}
-			if (text5 == "INTEL")
+			if (vendor == "INTEL")
 			{
-				// Splits at '@'. For "… X1 CPU @ 2.40GHz", Substring(0, num4 - 1) drops the space
+				// Splits at '@'. For "… X1 CPU @ 2.40GHz", Substring(0, atIndex - 1) drops the space
 				// before '@', giving "… X1 CPU". The tail " 2.40GHz" becomes "2.40 GHz". The "CPU
 				// " replace only matches where a space still follows.
-				int num4 = text2.IndexOf("@");
-				if (num4 != -1)
+				int atIndex = cpuName.IndexOf("@");
+				if (atIndex != -1)
 				{
-					text3 = text2.Substring(0, num4 - 1);
-					text4 = text2.Substring(num4 + 1, text2.Length - num4 - 1);
-					text3 = text3.Replace("(R)", "®").Replace("(TM)", "™").Replace("CPU ", "")
+					cpuType = cpuName.Substring(0, atIndex - 1);
+					cpuSpeed = cpuName.Substring(atIndex + 1, cpuName.Length - atIndex - 1);
+					cpuType = cpuType.Replace("(R)", "®").Replace("(TM)", "™").Replace("CPU ", "")
 						.Trim();
-					text4 = text4.Replace("GHz", " GHz").Trim();
+					cpuSpeed = cpuSpeed.Replace("GHz", " GHz").Trim();
 				}
 				else
 				{
-					text3 = text2.Replace("(R)", "®").Replace("(TM)", "™").Replace(" CPU", "")
+					cpuType = cpuName.Replace("(R)", "®").Replace("(TM)", "™").Replace(" CPU", "")
 						.Replace("GHz", " GHz");
 				}
 			}
-			if (text5 == "AMD")
+			if (vendor == "AMD")
 			{
 				// MaxClockSpeed is divided by 1000, so 3600 gives "3.6". The comma replace keeps a
 				// dot in cultures that format decimals with a comma.
-				text4 = (Convert.ToDecimal(managementObject7.GetPropertyValue("MaxClockSpeed")) / 1000m).ToString().Replace(",", ".");
-				text4 += " GHz";
+				cpuSpeed = (Convert.ToDecimal(processor.GetPropertyValue("MaxClockSpeed")) / 1000m).ToString().Replace(",", ".");
+				cpuSpeed += " GHz";
 				// The name is cut one character before the first comma, which also drops that
 				// character.
-				int num7 = text2.IndexOf(",");
-				if (num7 != -1)
+				int commaIndex = cpuName.IndexOf(",");
+				if (commaIndex != -1)
 				{
-					text3 = text2.Substring(0, num7 - 1);
-					text3 = text3.Replace("(R)", "®").Replace("(TM)", "™").Replace("CPU ", "")
+					cpuType = cpuName.Substring(0, commaIndex - 1);
+					cpuType = cpuType.Replace("(R)", "®").Replace("(TM)", "™").Replace("CPU ", "")
 						.Trim();
 				}
 				else
 				{
-					text3 = text2.Replace("(R)", "®").Replace("(TM)", "™").Replace(" CPU", "")
+					cpuType = cpuName.Replace("(R)", "®").Replace("(TM)", "™").Replace(" CPU", "")
 						.Replace("GHz", " GHz");
 				}
 			}
 			// Names that match neither vendor keep their full text, with only the symbol and
 			// spacing replacements applied.
-			if (text5 == "Other")
+			if (vendor == "Other")
 			{
-				text3 = text2.Replace("(R)", "®").Replace("(TM)", "™").Replace(" CPU", "").Replace("GHz", " GHz");
+				cpuType = cpuName.Replace("(R)", "®").Replace("(TM)", "™").Replace(" CPU", "").Replace("GHz", " GHz");
 			}
 
-			string text18 = "";
-			string text19 = "";
+			string l2Cache = "";
+			string l3Cache = "";
 			// Either cache property may be null, and then ToString throws. The catch sets both
 			// values to "#N/A", even if only one was missing.
 			try
 			{
-				text18 = managementObject7.GetPropertyValue("L2CacheSize").ToString() + " Ko";
-				text19 = managementObject7.GetPropertyValue("L3CacheSize").ToString() + " Ko";
+				l2Cache = processor.GetPropertyValue("L2CacheSize").ToString() + " Ko";
+				l3Cache = processor.GetPropertyValue("L3CacheSize").ToString() + " Ko";
 			}
 			catch
 			{
-				text18 = "#N/A";
-				text19 = "#N/A";
+				l2Cache = "#N/A";
+				l3Cache = "#N/A";
 			}
-			string text20 = managementObject7.GetPropertyValue("NumberOfCores").ToString() + " Core / " + managementObject7.GetPropertyValue("NumberOfLogicalProcessors").ToString() + " Thread";
+			string cpuCore = processor.GetPropertyValue("NumberOfCores").ToString() + " Core / " + processor.GetPropertyValue("NumberOfLogicalProcessors").ToString() + " Thread";
 			// The speed row carries the caches after a comma, for example "2.40 GHz,L2 : 1024 Ko -
-			// L3 : 8192 Ko". The CPU branches leave text4 empty for "Other" names, so that row
+			// L3 : 8192 Ko". The CPU branches leave cpuSpeed empty for "Other" names, so that row
 			// starts with the comma.
-			text4 = text4 + ",L2 : " + text18 + " - L3 : " + text19;
+			cpuSpeed = cpuSpeed + ",L2 : " + l2Cache + " - L3 : " + l3Cache;
 			alternate = !alternate;
-			AddMainItem("CPU Type", text3, alternate);
+			AddMainItem("CPU Type", cpuType, alternate);
 			alternate = !alternate;
-			AddMainItem("CPU Core", text20, alternate);
+			AddMainItem("CPU Core", cpuCore, alternate);
 			alternate = !alternate;
-			AddMainItem("CPU Speed", text4, alternate);
+			AddMainItem("CPU Speed", cpuSpeed, alternate);
 		}
 		Progress_System.Value = 60.0;
 		await RefreshUI();
-		ObjectQuery objectQuery8 = new ObjectQuery("SELECT Capacity FROM Win32_PhysicalMemory");
-		ManagementObjectSearcher managementObjectSearcher8 = new ManagementObjectSearcher(scope, objectQuery8);
-		double num3 = 0.0;
-		string text10 = "";
-		foreach (ManagementObject managementObject8 in managementObjectSearcher8.Get())
+		ObjectQuery memoryQuery = new ObjectQuery("SELECT Capacity FROM Win32_PhysicalMemory");
+		ManagementObjectSearcher memorySearcher = new ManagementObjectSearcher(scope, memoryQuery);
+		double totalMemory = 0.0;
+		string moduleSizes = "";
+		foreach (ManagementObject module in memorySearcher.Get())
 		{
 			// Capacity in bytes is divided by 1024 three times; 8589934592 gives 8.
-			double num6 = double.Parse(managementObject8.GetPropertyValue("Capacity").ToString()) / 1024.0 / 1024.0 / 1024.0;
-			if (text10 == "")
+			double moduleSize = double.Parse(module.GetPropertyValue("Capacity").ToString()) / 1024.0 / 1024.0 / 1024.0;
+			if (moduleSizes == "")
 			{
 				// Builds the per-module list; two 8 GB modules give a row of "16 GB,(8GB + 8GB)".
-				text10 = num6.ToString() + "GB";
+				moduleSizes = moduleSize.ToString() + "GB";
 			}
 			else
 			{
-				text10 = text10 + " + " + num6.ToString() + "GB";
+				moduleSizes = moduleSizes + " + " + moduleSize.ToString() + "GB";
 			}
-			num3 += num6;
+			totalMemory += moduleSize;
 		}
 		alternate = !alternate;
-		AddMainItem("Installed Memory", num3.ToString() + " GB,(" + text10 + ")", alternate);
+		AddMainItem("Installed Memory", totalMemory.ToString() + " GB,(" + moduleSizes + ")", alternate);
 		Progress_System.Value = 75.0;
 		await RefreshUI();
-		ObjectQuery objectQuery9 = new ObjectQuery("SELECT Index, Size, Model, MediaType FROM Win32_DiskDrive");
-		ManagementObjectSearcher managementObjectSearcher9 = new ManagementObjectSearcher(scope, objectQuery9);
-		List<Tuple<int, string, string>> list = new List<Tuple<int, string, string>>();
-		foreach (ManagementObject managementObject9 in managementObjectSearcher9.Get())
+		ObjectQuery diskQuery = new ObjectQuery("SELECT Index, Size, Model, MediaType FROM Win32_DiskDrive");
+		ManagementObjectSearcher diskSearcher = new ManagementObjectSearcher(scope, diskQuery);
+		List<Tuple<int, string, string>> disks = new List<Tuple<int, string, string>>();
+		foreach (ManagementObject disk in diskSearcher.Get())
 		{
 			try
 			{
 				// Only fixed disks are listed. Any failure on a disk (null property or parse
 				// error) is swallowed, so only that disk is skipped.
-				if (managementObject9.GetPropertyValue("MediaType").ToString() == "Fixed hard disk media")
+				if (disk.GetPropertyValue("MediaType").ToString() == "Fixed hard disk media")
 				{
-					int item = int.Parse(managementObject9.GetPropertyValue("Index").ToString());
+					int index = int.Parse(disk.GetPropertyValue("Index").ToString());
 					// Size uses decimal gigabytes and is truncated by the int cast; 512110190592
 					// bytes gives 512.
-					int num4 = (int)(double.Parse(managementObject9.GetPropertyValue("Size").ToString()) / 1000000000.0);
-					string item2 = num4.ToString() + " GB";
-					string item3 = managementObject9.GetPropertyValue("Model").ToString();
-					list.Add(new Tuple<int, string, string>(item, item2, item3));
+					int sizeGb = (int)(double.Parse(disk.GetPropertyValue("Size").ToString()) / 1000000000.0);
+					string size = sizeGb.ToString() + " GB";
+					string model = disk.GetPropertyValue("Model").ToString();
+					disks.Add(new Tuple<int, string, string>(index, size, model));
 				}
 			}
 			catch (Exception)
@@ -486,82 +486,80 @@ public partial class MainWindow
 		}
 		// Sorting by the WMI Index makes the rows follow disk numbers ("Storage #0", "Storage
 		// #1"), whatever order WMI returned them in.
-		list.Sort((Tuple<int, string, string> a, Tuple<int, string, string> b) => a.Item1.CompareTo(b.Item1));
-		foreach (Tuple<int, string, string> tuple in list)
+		disks.Sort((a, b) => a.Item1.CompareTo(b.Item1));
+		foreach (Tuple<int, string, string> tuple in disks)
 		{
 			alternate = !alternate;
-			string text13 = "Storage #";
-			int num4 = tuple.Item1;
-			AddMainItem(text13 + num4.ToString(), tuple.Item2 + "," + tuple.Item3, alternate);
+			AddMainItem("Storage #" + tuple.Item1.ToString(), tuple.Item2 + "," + tuple.Item3, alternate);
 		}
 		alternate = !alternate;
 		AddMainItem("UUID", uuid, alternate);
 		Progress_System.Value = 85.0;
 		await RefreshUI();
-		int num5 = 0;
-		ObjectQuery objectQuery6 = new ObjectQuery("SELECT Name, NetConnectionID, MACAddress FROM Win32_NetworkAdapter");
-		ManagementObjectSearcher managementObjectSearcher6 = new ManagementObjectSearcher(scope, objectQuery6);
-		foreach (ManagementObject managementObject6 in managementObjectSearcher6.Get())
+		int lanCount = 0;
+		ObjectQuery adapterQuery = new ObjectQuery("SELECT Name, NetConnectionID, MACAddress FROM Win32_NetworkAdapter");
+		ManagementObjectSearcher adapterSearcher = new ManagementObjectSearcher(scope, adapterQuery);
+		foreach (ManagementObject adapter in adapterSearcher.Get())
 		{
-			string text16 = managementObject6.GetPropertyValue("Name").ToString().ToUpper();
+			string adapterName = adapter.GetPropertyValue("Name").ToString().ToUpper();
 			// Adapters with no connection name return null here and are skipped before ToString
 			// could throw.
-			if (managementObject6.GetPropertyValue("NetConnectionID") != null)
+			if (adapter.GetPropertyValue("NetConnectionID") != null)
 			{
-				string text17 = managementObject6.GetPropertyValue("NetConnectionID").ToString()
+				string connectionId = adapter.GetPropertyValue("NetConnectionID").ToString()
 					.ToUpper();
 				// After upper-casing, an adapter qualifies if its connection name is exactly
 				// "ETHERNET" or "ETHERNET 2", or if its adapter name contains ETHERNET.
-				if (text17 != "" && (text17 == "ETHERNET" || text17 == "ETHERNET 2" || text16.IndexOf("ETHERNET") != -1))
+				if (connectionId != "" && (connectionId == "ETHERNET" || connectionId == "ETHERNET 2" || adapterName.IndexOf("ETHERNET") != -1))
 				{
 					// The flag flips as soon as an adapter qualifies, before the MAC check, so a
 					// qualifying adapter without a MAC still changes the row parity.
 					alternate = !alternate;
-					if (managementObject6.GetPropertyValue("MACAddress") != null)
+					if (adapter.GetPropertyValue("MACAddress") != null)
 					{
 						// Counts only adapters that have a MAC, so the LAN numbers run 1, 2, …
 						// with no gaps.
-						num5++;
-						AddMainItem("MAC Address LAN #" + num5, managementObject6.GetPropertyValue("MACAddress").ToString() + "," + managementObject6.GetPropertyValue("Name").ToString(), alternate);
+						lanCount++;
+						AddMainItem("MAC Address LAN #" + lanCount, adapter.GetPropertyValue("MACAddress").ToString() + "," + adapter.GetPropertyValue("Name").ToString(), alternate);
 					}
 				}
 			}
 		}
-		Progress_System.Value = ScriptGenNormalHeight;
+		Progress_System.Value = 100.0;
 		await RefreshUI();
 		alternate = !alternate;
 		// Shows the baseboard Version string captured earlier; it is empty if Win32_BaseBoard
 		// returned nothing.
 		AddMainItem("Preinstalled OS License", boardVersion, alternate);
-		string text21 = "";
-		string text22 = "";
-		string text23 = "";
-		ObjectQuery objectQuery10 = new ObjectQuery("SELECT OA3xOriginalProductKey, OA3xOriginalProductKeyDescription, OA2xBiosMarkerStatus FROM SoftwareLicensingService");
-		ManagementObjectSearcher managementObjectSearcher10 = new ManagementObjectSearcher(scope, objectQuery10);
-		foreach (ManagementObject managementObject10 in managementObjectSearcher10.Get())
+		string productKey = "";
+		string keyDescription = "";
+		string markerStatus = "";
+		ObjectQuery licensingQuery = new ObjectQuery("SELECT OA3xOriginalProductKey, OA3xOriginalProductKeyDescription, OA2xBiosMarkerStatus FROM SoftwareLicensingService");
+		ManagementObjectSearcher licensingSearcher = new ManagementObjectSearcher(scope, licensingQuery);
+		foreach (ManagementObject licensing in licensingSearcher.Get())
 		{
 			try
 			{
 				// If the stored key is null, ToString throws and the catch shows "No". When a key
 				// is found, only its description is displayed, not the key itself.
-				text21 = managementObject10.GetPropertyValue("OA3xOriginalProductKey").ToString();
-				text22 = managementObject10.GetPropertyValue("OA3xOriginalProductKeyDescription").ToString();
+				productKey = licensing.GetPropertyValue("OA3xOriginalProductKey").ToString();
+				keyDescription = licensing.GetPropertyValue("OA3xOriginalProductKeyDescription").ToString();
 				alternate = !alternate;
-				AddMainItem("OA3 ID", "Yes ," + text22, alternate);
+				AddMainItem("OA3 ID", "Yes ," + keyDescription, alternate);
 			}
 			catch (Exception)
 			{
-				text21 = "No";
+				productKey = "No";
 				alternate = !alternate;
-				AddMainItem("OA3 ID", text21, alternate);
+				AddMainItem("OA3 ID", productKey, alternate);
 			}
 			try
 			{
-				text23 = managementObject10.GetPropertyValue("OA2xBiosMarkerStatus").ToString();
+				markerStatus = licensing.GetPropertyValue("OA2xBiosMarkerStatus").ToString();
 				alternate = !alternate;
 				// Maps the marker status code to a "Yes/No,detail" value. Codes other than 0–3
 				// show a plain "No".
-				switch (text23)
+				switch (markerStatus)
 				{
 					case "0":
 						AddMainItem("OA2", "No,No SLIC Table", alternate);
@@ -584,9 +582,9 @@ public partial class MainWindow
 			{
 				// A null status lands here; this fallback row uses the label "OA2 marker" instead
 				// of "OA2".
-				text23 = "NO";
+				markerStatus = "NO";
 				alternate = !alternate;
-				AddMainItem("OA2 marker", text23, alternate);
+				AddMainItem("OA2 marker", markerStatus, alternate);
 			}
 		}
 		stopwatch.Stop();
