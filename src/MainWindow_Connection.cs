@@ -26,14 +26,14 @@ using Microsoft.Win32;
 
 namespace PowerBios
 {
-    public partial class MainWindow : Window, global::System.Windows.Markup.IComponentConnector
+    public partial class MainWindow : Window
     {
         // Settings chosen for Apply_Settings (name, value), the script step number, and the CSV
         // header that the global log starts with.
         Dictionary<string, string> BiosItemDict = new Dictionary<string, string>();
         int _stepCounter;
         string _csvHeader;
-        // The same key that SaveCredential and LoadCredential write and read.
+        // Parent key of the per-computer credential subkeys.
         readonly string CredentialRegistryPath = "SOFTWARE\\_PowerBios\\Credentials";
 
         /// <summary>
@@ -257,30 +257,30 @@ namespace PowerBios
             _stepCounter = 0;
             _csvHeader = "MachineName;Serial;Model;DateTime";
 
-            // flag means the supervisor password section is enabled. flag2 means opcode mode,
-            // where the password is sent once through the opcode interface and not attached to
-            // each call.
-            bool flag = ItemPassword.IsEnabled;
-            bool flag2 = WmiOpcode.Text == "Yes";
+            // passwordEnabled means the supervisor password section is enabled. opcodeMode means
+            // opcode mode, where the password is sent once through the opcode interface and not
+            // attached to each call.
+            bool passwordEnabled = ItemPassword.IsEnabled;
+            bool opcodeMode = WmiOpcode.Text == "Yes";
             string arg = "";
-            string text = "";
+            string password = "";
             // In non-opcode mode the password is appended to every set and save call as
             // "password,encoding" or, for ascii, "password,encoding,layout". For example, password
             // abc, encoding ascii and layout us give "abc,ascii,us". When there is no password, or
             // in opcode mode, arg stays empty.
-            if (flag)
+            if (passwordEnabled)
             {
-                text = ActualSuperPassReveal.Text;
-                if (!flag2)
+                password = ActualSuperPassReveal.Text;
+                if (!opcodeMode)
                 {
-                    string text2 = CBEncoding.SelectedValue.ToString();
-                    if (text2 == "ascii")
+                    string encoding = CBEncoding.SelectedValue.ToString();
+                    if (encoding == "ascii")
                     {
-                        arg = text + "," + text2 + "," + CBKeyb.SelectedValue.ToString();
+                        arg = password + "," + encoding + "," + CBKeyb.SelectedValue.ToString();
                     }
                     else
                     {
-                        arg = text + "," + text2;
+                        arg = password + "," + encoding;
                     }
                 }
             }
@@ -293,7 +293,7 @@ namespace PowerBios
             // Opcode mode on the model family that is not flagged by Settings_PB.IsThinkPad: the
             // supervisor password is set before any setting is changed, and the result appears in
             // the desktop password row.
-            if (flag && flag2 && !Settings_PB.IsThinkPad)
+            if (passwordEnabled && opcodeMode && !Settings_PB.IsThinkPad)
             {
                 RowPassDesktop.Height = new GridLength(1.0, GridUnitType.Star);
                 _stepCounter++;
@@ -304,7 +304,7 @@ namespace PowerBios
                 // trailing semicolon that this variant uses.
                 _step.AppendLine(
                     "$result = Invoke-CimMethod -InputObject $opcodeObj -MethodName WmiOpcodeInterface -Arguments @{ Parameter = \"WmiOpcodePasswordAdmin:" +
-                    text + ";\" }");
+                    password + ";\" }");
                 _step.AppendLine("$results += \"[STEP " + _stepCounter + "]\"");
                 _step.AppendLine("$results += \"Set Supervisor Password : \" + $result.return");
                 _step.AppendLine();
@@ -319,18 +319,18 @@ namespace PowerBios
                         foreach (ManagementObject managementObject in searcher.Get())
                         {
                             ManagementBaseObject methodParameters = managementObject.GetMethodParameters("WmiOpcodeInterface");
-                            methodParameters["parameter"] = "WmiOpcodePasswordAdmin:" + text + ";";
-                            string text2 = managementObject.InvokeMethod("WmiOpcodeInterface", methodParameters, null)["return"] as string;
+                            methodParameters["parameter"] = "WmiOpcodePasswordAdmin:" + password + ";";
+                            string result = managementObject.InvokeMethod("WmiOpcodeInterface", methodParameters, null)["return"] as string;
                             Label_Pass_Desktop.Inlines.Add(new Run("Set Supervisor Password  :"));
-                            if (flag)
+                            if (passwordEnabled)
                             {
                                 // An empty password still makes the call, but shows a highlighted
                                 // "no password set" note in place of the returned text.
-                                if (text != "")
+                                if (password != "")
                                 {
-                                    if (text2 == "Success")
+                                    if (result == "Success")
                                     {
-                                        Txt_Pass_Desktop.Inlines.Add(new Run(text2)
+                                        Txt_Pass_Desktop.Inlines.Add(new Run(result)
                                         {
                                             Foreground = Brushes.Green
                                         });
@@ -340,10 +340,10 @@ namespace PowerBios
                                         // A failure shows the full return string in red, with a
                                         // tooltip that appears after 50 ms and stays for 10
                                         // seconds.
-                                        Run run = new Run(text2)
+                                        Run run = new Run(result)
                                         {
                                             Foreground = Brushes.Red,
-                                            ToolTip = text2
+                                            ToolTip = result
                                         };
                                         ToolTipService.SetInitialShowDelay(run, 50);
                                         ToolTipService.SetBetweenShowDelay(run, 10);
@@ -360,7 +360,7 @@ namespace PowerBios
                                     });
                                 }
                             }
-                            Console.WriteLine("WmiOpcodeInterface result: " + text2);
+                            Console.WriteLine("WmiOpcodeInterface result: " + result);
                         }
                     }
                 }
@@ -380,58 +380,57 @@ namespace PowerBios
             // "name,value,arg". For example, entry WakeOnLAN → Primary with arg "abc,ascii,us"
             // sends "WakeOnLAN,Primary,abc,ascii,us". Errors from this query and call are not
             // caught here, unlike in the password steps.
-            foreach (string text3 in BiosItemDict.Keys)
+            foreach (string name in BiosItemDict.Keys)
             {
-                string text4 = text3;
-                string text5 = BiosItemDict[text3];
-                if (!flag || flag2)
+                string value = BiosItemDict[name];
+                if (!passwordEnabled || opcodeMode)
                 {
                     _step.AppendLine(
                         "$result = Invoke-CimMethod -InputObject $setObj -MethodName SetBiosSetting -Arguments @{ parameter = \"" +
-                        text4 + "," + text5 + "\" }");
+                        name + "," + value + "\" }");
                 }
                 else
                 {
                     _step.AppendLine(
                         "$result = Invoke-CimMethod -InputObject $setObj -MethodName SetBiosSetting -Arguments @{ parameter = \"" +
-                        text4 + "," + text5 + "," + arg + "\" }");
+                        name + "," + value + "," + arg + "\" }");
                 }
-                _step.AppendLine("$results += \"" + text4 + " = " + text5 + " : \" + $result.return");
+                _step.AppendLine("$results += \"" + name + " = " + value + " : \" + $result.return");
                 // Each setting name becomes a CSV column in the order the dictionary returns its
                 // keys.
-                _csvHeader = _csvHeader + ";" + text4;
-                ObjectQuery wmiQuery2 = new ObjectQuery("SELECT * FROM Lenovo_SetBiosSetting");
-                using (ManagementObjectSearcher searcher2 = new ManagementObjectSearcher(managementScope, wmiQuery2))
+                _csvHeader = _csvHeader + ";" + name;
+                ObjectQuery wmiQuery = new ObjectQuery("SELECT * FROM Lenovo_SetBiosSetting");
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(managementScope, wmiQuery))
                 {
-                    foreach (ManagementObject managementObject2 in searcher2.Get())
+                    foreach (ManagementObject managementObject in searcher.Get())
                     {
-                        ManagementBaseObject methodParameters2 = managementObject2.GetMethodParameters("SetBiosSetting");
-                        if (!flag || flag2)
+                        ManagementBaseObject methodParameters = managementObject.GetMethodParameters("SetBiosSetting");
+                        if (!passwordEnabled || opcodeMode)
                         {
-                            methodParameters2["parameter"] = (text4 + "," + text5);
+                            methodParameters["parameter"] = name + "," + value;
                         }
                         else
                         {
-                            methodParameters2["parameter"] = (text4 + "," + text5 + "," + arg);
+                            methodParameters["parameter"] = name + "," + value + "," + arg;
                         }
-                        string text2 = managementObject2.InvokeMethod("SetBiosSetting", methodParameters2, null)["return"] as string;
+                        string result = managementObject.InvokeMethod("SetBiosSetting", methodParameters, null)["return"] as string;
                         // The first item goes in without a leading newline, so the item, value and
                         // result columns stay line-aligned.
                         if (Sel_Log_Item.Text == "")
                         {
-                            Sel_Log_Item.Inlines.Add(text4);
+                            Sel_Log_Item.Inlines.Add(name);
                         }
                         else
                         {
-                            Sel_Log_Item.Inlines.Add("\n" + text4);
+                            Sel_Log_Item.Inlines.Add("\n" + name);
                         }
                         if (Sel_Log_Value.Text == "")
                         {
-                            Sel_Log_Value.Inlines.Add(text5);
+                            Sel_Log_Value.Inlines.Add(value);
                         }
                         else
                         {
-                            Sel_Log_Value.Inlines.Add("\n" + text5);
+                            Sel_Log_Value.Inlines.Add("\n" + value);
                         }
                         // The result column checks its inline count rather than its text, because
                         // it holds coloured runs.
@@ -439,7 +438,7 @@ namespace PowerBios
                         {
                             Sel_Log_Result.Inlines.Add(new Run("\n"));
                         }
-                        if (text2 == "Success")
+                        if (result == "Success")
                         {
                             Sel_Log_Result.Inlines.Add(new Run("Success")
                             {
@@ -448,15 +447,15 @@ namespace PowerBios
                         }
                         else
                         {
-                            Run run2 = new Run(text2)
+                            Run run = new Run(result)
                             {
                                 Foreground = Brushes.Red,
-                                ToolTip = text2
+                                ToolTip = result
                             };
-                            ToolTipService.SetInitialShowDelay(run2, 50);
-                            ToolTipService.SetBetweenShowDelay(run2, 10);
-                            ToolTipService.SetShowDuration(run2, 10000);
-                            Sel_Log_Result.Inlines.Add(run2);
+                            ToolTipService.SetInitialShowDelay(run, 50);
+                            ToolTipService.SetBetweenShowDelay(run, 10);
+                            ToolTipService.SetShowDuration(run, 10000);
+                            Sel_Log_Result.Inlines.Add(run);
                         }
                     }
                 }
@@ -466,7 +465,7 @@ namespace PowerBios
             // after the settings and before the save. Its result goes into the global save rows,
             // ahead of the save result. This variant sends the parameter without a trailing
             // semicolon.
-            if (flag && flag2 && Settings_PB.IsThinkPad)
+            if (passwordEnabled && opcodeMode && Settings_PB.IsThinkPad)
             {
                 _stepCounter++;
                 _step.AppendLine("# STEP " + _stepCounter + " : Supervisor Password (ThinkPad)");
@@ -474,48 +473,48 @@ namespace PowerBios
                     "$opcodeObj = Get-CimInstance -ClassName Lenovo_WmiOpcodeInterface -Namespace root\\wmi");
                 _step.AppendLine(
                     "$result = Invoke-CimMethod -InputObject $opcodeObj -MethodName WmiOpcodeInterface -Arguments @{ Parameter = \"WmiOpcodePasswordAdmin:" +
-                    text + "\" }");
+                    password + "\" }");
                 _step.AppendLine("$results += \"[STEP " + _stepCounter + "]\"");
                 _step.AppendLine("$results += \"Supervisor Password : \" + $result.return");
                 _step.AppendLine();
                 _csvHeader += ";SupervisorPassword";
                 try
                 {
-                    ObjectQuery wmiQuery3 = new ObjectQuery("SELECT * FROM Lenovo_WmiOpcodeInterface");
-                    using (ManagementObjectSearcher searcher3 = new ManagementObjectSearcher(managementScope, wmiQuery3))
+                    ObjectQuery wmiQuery = new ObjectQuery("SELECT * FROM Lenovo_WmiOpcodeInterface");
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(managementScope, wmiQuery))
                     {
-                        foreach (ManagementObject managementObject3 in searcher3.Get())
+                        foreach (ManagementObject managementObject in searcher.Get())
                         {
-                            ManagementBaseObject methodParameters3 = managementObject3.GetMethodParameters("WmiOpcodeInterface");
-                            methodParameters3["parameter"] = "WmiOpcodePasswordAdmin:" + text;
-                            string text2 = managementObject3.InvokeMethod("WmiOpcodeInterface", methodParameters3, null)["return"] as string;
+                            ManagementBaseObject methodParameters = managementObject.GetMethodParameters("WmiOpcodeInterface");
+                            methodParameters["parameter"] = "WmiOpcodePasswordAdmin:" + password;
+                            string result = managementObject.InvokeMethod("WmiOpcodeInterface", methodParameters, null)["return"] as string;
                             Label_Global_Save.Inlines.Add(new Run("Set Supervisor Password  :"));
-                            if (text2 == "Success")
+                            if (result == "Success")
                             {
-                                Txt_Global_Save.Inlines.Add(new Run(text2)
+                                Txt_Global_Save.Inlines.Add(new Run(result)
                                 {
                                     Foreground = Brushes.Green
                                 });
                             }
                             else
                             {
-                                Run run3 = new Run(text2)
+                                Run run = new Run(result)
                                 {
                                     Foreground = Brushes.Red,
-                                    ToolTip = text2
+                                    ToolTip = result
                                 };
-                                ToolTipService.SetInitialShowDelay(run3, 50);
-                                ToolTipService.SetBetweenShowDelay(run3, 10);
-                                ToolTipService.SetShowDuration(run3, 10000);
-                                Txt_Global_Save.Inlines.Add(run3);
+                                ToolTipService.SetInitialShowDelay(run, 50);
+                                ToolTipService.SetBetweenShowDelay(run, 10);
+                                ToolTipService.SetShowDuration(run, 10000);
+                                Txt_Global_Save.Inlines.Add(run);
                             }
-                            Console.WriteLine("WmiOpcodeInterface result: " + text2);
+                            Console.WriteLine("WmiOpcodeInterface result: " + result);
                         }
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    Console.WriteLine("Erreur WmiOpcodeInterface: " + ex2.Message);
+                    Console.WriteLine("Erreur WmiOpcodeInterface: " + ex.Message);
                 }
             }
             _stepCounter++;
@@ -524,7 +523,7 @@ namespace PowerBios
                 "$saveObj = Get-CimInstance -ClassName Lenovo_SaveBiosSettings -Namespace root\\wmi");
             // The save call gets an empty parameter unless the password is attached per call, in
             // which case it gets the same "password,encoding[,layout]" string as the settings.
-            if (!flag || flag2)
+            if (!passwordEnabled || opcodeMode)
             {
                 _step.AppendLine("$result = Invoke-CimMethod -InputObject $saveObj -MethodName SaveBiosSettings");
             }
@@ -538,21 +537,21 @@ namespace PowerBios
             _step.AppendLine("$results += \"Global Save Result : \" + $result.return");
             _step.AppendLine();
             _csvHeader += ";GlobalSave";
-            ObjectQuery wmiQuery4 = new ObjectQuery("SELECT * FROM Lenovo_SaveBiosSettings");
-            using (ManagementObjectSearcher searcher4 = new ManagementObjectSearcher(managementScope, wmiQuery4))
+            ObjectQuery saveQuery = new ObjectQuery("SELECT * FROM Lenovo_SaveBiosSettings");
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(managementScope, saveQuery))
             {
-                foreach (ManagementObject managementObject4 in searcher4.Get())
+                foreach (ManagementObject managementObject in searcher.Get())
                 {
-                    ManagementBaseObject methodParameters4 = managementObject4.GetMethodParameters("SaveBiosSettings");
-                    if (!flag || flag2)
+                    ManagementBaseObject methodParameters = managementObject.GetMethodParameters("SaveBiosSettings");
+                    if (!passwordEnabled || opcodeMode)
                     {
-                        methodParameters4["parameter"] = "";
+                        methodParameters["parameter"] = "";
                     }
                     else
                     {
-                        methodParameters4["parameter"] = arg;
+                        methodParameters["parameter"] = arg;
                     }
-                    string text2 = managementObject4.InvokeMethod("SaveBiosSettings", methodParameters4, null)["return"] as string;
+                    string result = managementObject.InvokeMethod("SaveBiosSettings", methodParameters, null)["return"] as string;
                     // If the post-settings password step already wrote a line, the save result is
                     // added on a new line beneath it, so label and value rows stay paired.
                     if (Label_Global_Save.Inlines.Count > 0)
@@ -567,7 +566,7 @@ namespace PowerBios
                     {
                         Txt_Global_Save.Inlines.Add(new Run("\n"));
                     }
-                    if (text2 == "Success")
+                    if (result == "Success")
                     {
                         Txt_Global_Save.Inlines.Add(new Run("Success")
                         {
@@ -576,10 +575,10 @@ namespace PowerBios
                     }
                     else
                     {
-                        Txt_Global_Save.Inlines.Add(new Run(text2)
+                        Txt_Global_Save.Inlines.Add(new Run(result)
                         {
                             Foreground = Brushes.Red,
-                            ToolTip = text2
+                            ToolTip = result
                         });
                     }
                 }
@@ -590,15 +589,15 @@ namespace PowerBios
             // ",encoding[,layout]" part. Opcode mode sends type, current, new and update in turn,
             // with the same trailing semicolon rule as the admin password steps, and the last
             // return is the step's result.
-            if (flag && CB_ChangeSuperPass.IsChecked.GetValueOrDefault())
+            if (passwordEnabled && CB_ChangeSuperPass.IsChecked.GetValueOrDefault())
             {
-                string text6 = NewSuperPassReveal.Text;
-                string text7 = Settings_PB.IsThinkPad ? "" : ";";
-                string wmiClass = flag2 ? "Lenovo_WmiOpcodeInterface" : "Lenovo_SetBiosPassword";
-                string wmiMethod = flag2 ? "WmiOpcodeInterface" : "SetBiosPassword";
-                string[] parameters = flag2
-                    ? new[] { "WmiOpcodePasswordType:pap" + text7, "WmiOpcodePasswordCurrent01:" + text + text7, "WmiOpcodePasswordNew01:" + text6 + text7, "WmiOpcodePasswordSetUpdate" + text7 }
-                    : new[] { "pap," + text + "," + text6 + arg.Substring(text.Length) };
+                string newPassword = NewSuperPassReveal.Text;
+                string terminator = Settings_PB.IsThinkPad ? "" : ";";
+                string wmiClass = opcodeMode ? "Lenovo_WmiOpcodeInterface" : "Lenovo_SetBiosPassword";
+                string wmiMethod = opcodeMode ? "WmiOpcodeInterface" : "SetBiosPassword";
+                string[] parameters = opcodeMode
+                    ? new[] { "WmiOpcodePasswordType:pap" + terminator, "WmiOpcodePasswordCurrent01:" + password + terminator, "WmiOpcodePasswordNew01:" + newPassword + terminator, "WmiOpcodePasswordSetUpdate" + terminator }
+                    : new[] { "pap," + password + "," + newPassword + arg.Substring(password.Length) };
                 _stepCounter++;
                 _step.AppendLine("# STEP " + _stepCounter + " : Change Supervisor Password");
                 _step.AppendLine("$passObj = Get-CimInstance -ClassName " + wmiClass + " -Namespace root\\wmi");
@@ -614,39 +613,39 @@ namespace PowerBios
                 _csvHeader += ";ChangeSupervisorPassword";
                 try
                 {
-                    ObjectQuery wmiQuery5 = new ObjectQuery("SELECT * FROM " + wmiClass);
-                    using (ManagementObjectSearcher searcher5 = new ManagementObjectSearcher(managementScope, wmiQuery5))
+                    ObjectQuery wmiQuery = new ObjectQuery("SELECT * FROM " + wmiClass);
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(managementScope, wmiQuery))
                     {
-                        foreach (ManagementObject managementObject5 in searcher5.Get())
+                        foreach (ManagementObject managementObject in searcher.Get())
                         {
-                            string text2 = "";
+                            string result = "";
                             foreach (string parameter in parameters)
                             {
-                                ManagementBaseObject methodParameters5 = managementObject5.GetMethodParameters(wmiMethod);
-                                methodParameters5["parameter"] = parameter;
-                                text2 = managementObject5.InvokeMethod(wmiMethod, methodParameters5, null)["return"] as string;
+                                ManagementBaseObject methodParameters = managementObject.GetMethodParameters(wmiMethod);
+                                methodParameters["parameter"] = parameter;
+                                result = managementObject.InvokeMethod(wmiMethod, methodParameters, null)["return"] as string;
                             }
                             Label_Global_Save.Inlines.Add(new Run((Label_Global_Save.Inlines.Count > 0 ? "\n" : "") + "Change Supervisor Password  :"));
                             if (Txt_Global_Save.Inlines.Count > 0)
                             {
                                 Txt_Global_Save.Inlines.Add(new Run("\n"));
                             }
-                            Run run5 = new Run(text2) { Foreground = text2 == "Success" ? Brushes.Green : Brushes.Red };
-                            if (text2 != "Success")
+                            Run run = new Run(result) { Foreground = result == "Success" ? Brushes.Green : Brushes.Red };
+                            if (result != "Success")
                             {
-                                run5.ToolTip = text2;
-                                ToolTipService.SetInitialShowDelay(run5, 50);
-                                ToolTipService.SetBetweenShowDelay(run5, 10);
-                                ToolTipService.SetShowDuration(run5, 10000);
+                                run.ToolTip = result;
+                                ToolTipService.SetInitialShowDelay(run, 50);
+                                ToolTipService.SetBetweenShowDelay(run, 10);
+                                ToolTipService.SetShowDuration(run, 10000);
                             }
-                            Txt_Global_Save.Inlines.Add(run5);
-                            Console.WriteLine(wmiMethod + " result: " + text2);
+                            Txt_Global_Save.Inlines.Add(run);
+                            Console.WriteLine(wmiMethod + " result: " + result);
                         }
                     }
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    Console.WriteLine("Erreur " + wmiMethod + ": " + ex3.Message);
+                    Console.WriteLine("Erreur " + wmiMethod + ": " + ex.Message);
                 }
             }
             // Only after every WMI call has finished is the body handed over, followed by the
@@ -678,7 +677,7 @@ namespace PowerBios
                     {
                         if (chk_box.IsChecked.GetValueOrDefault())
                         {
-                            chk_box.IsChecked = new bool?(false);
+                            chk_box.IsChecked = false;
                             Do_SelectItem_Click(chk_box);
                             chk_box.Opacity = 0.2;
                         }
@@ -724,8 +723,7 @@ namespace PowerBios
             {
                 saveFileDialog.InitialDirectory = Settings_PB.MyPath;
             }
-            bool? flag = saveFileDialog.ShowDialog();
-            if (flag.GetValueOrDefault())
+            if (saveFileDialog.ShowDialog() == true)
             {
                 Settings_PB.ExportWmiItemFileName = saveFileDialog.FileName;
                 using (StreamWriter streamWriter = File.CreateText(Settings_PB.ExportWmiItemFileName))
@@ -789,14 +787,13 @@ namespace PowerBios
         {
             ItemLog.Visibility = Visibility.Collapsed;
             BiosItemDict.Clear();
-            string text = "";
-            string text2 = "";
-            string text3 = "";
-            string text4 = "";
+            string name = "";
+            string value = "";
+            string exportBios = "";
+            string exportWmi = "";
             Sel_Bios_Item.Text = "";
             Sel_Bios_Value.Text = "";
-            List<CheckBox> activeTabCheckBox = GetLogicalChildCollection<CheckBox>(StackPanelBios);
-            using (List<CheckBox>.Enumerator enumerator = activeTabCheckBox.GetEnumerator())
+            using (List<CheckBox>.Enumerator enumerator = GetLogicalChildCollection<CheckBox>(StackPanelBios).GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -805,73 +802,73 @@ namespace PowerBios
                     {
                         if (chk_box.IsChecked.GetValueOrDefault())
                         {
-                            text = chk_box.Tag.ToString().Replace("Select_", "");
+                            name = chk_box.Tag.ToString().Replace("Select_", "");
                             object obj = this.DockPanelBios.FindName(chk_box.Name.Replace("Select_", "Actual_"));
                             // The value is read according to the control type. A ComboBox uses its
                             // selected item's ToString, text controls use their Text, and a
                             // CheckBox is mapped to an enable word. A CheckBox must not be
                             // indeterminate, because IsChecked.Value throws on null.
-                            if (obj is ComboBox)
+                            if (obj is ComboBox comboBox)
                             {
-                                text2 = (obj as ComboBox).SelectedItem.ToString();
+                                value = comboBox.SelectedItem.ToString();
                             }
-                            if (obj is CheckBox)
+                            if (obj is CheckBox checkBox)
                             {
-                                text2 = (obj as CheckBox).IsChecked.Value.ToString();
-                                if (text2.ToUpper() == "TRUE")
+                                value = checkBox.IsChecked.Value.ToString();
+                                if (value.ToUpper() == "TRUE")
                                 {
                                     // The enable word depends on whether the logo tab is visible:
                                     // "Enable"/"Disable" when it is, "Enabled"/"Disabled" when it
                                     // is not.
                                     if (Tab_ThinkPad_Logo.Visibility == Visibility.Visible)
                                     {
-                                        text2 = "Enable";
+                                        value = "Enable";
                                     }
                                     else
                                     {
-                                        text2 = "Enabled";
+                                        value = "Enabled";
                                     }
                                 }
-                                if (text2.ToUpper() == "FALSE")
+                                if (value.ToUpper() == "FALSE")
                                 {
                                     if (Tab_ThinkPad_Logo.Visibility == Visibility.Visible)
                                     {
-                                        text2 = "Disable";
+                                        value = "Disable";
                                     }
                                     else
                                     {
-                                        text2 = "Disabled";
+                                        value = "Disabled";
                                     }
                                 }
                             }
-                            if (obj is TextBlock)
+                            if (obj is TextBlock textBlock)
                             {
-                                text2 = (obj as TextBlock).Text;
+                                value = textBlock.Text;
                             }
-                            if (obj is TextBox)
+                            if (obj is TextBox textBox)
                             {
-                                text2 = (obj as TextBox).Text;
+                                value = textBox.Text;
                             }
-                            BiosItemDict.Add(text, text2);
+                            BiosItemDict.Add(name, value);
                             if (Sel_Bios_Item.Text != "")
                             {
                                 Sel_Bios_Item.Text += "\n";
                             }
-                            Sel_Bios_Item.Text += text;
+                            Sel_Bios_Item.Text += name;
                             if (Sel_Bios_Value.Text != "")
                             {
                                 Sel_Bios_Value.Text += "\n";
                             }
-                            Sel_Bios_Value.Text += text2;
+                            Sel_Bios_Value.Text += value;
                             // Builds the readable export line as Menu > SubMenu > Name : value,
                             // leaving out the submenu part when it is empty. For example, menu
                             // Config, no submenu, name Wake on LAN and value Enabled give "Config
                             // > Wake on LAN : Enabled".
-                            text3 =
-                                text3 + GUIdict[text].WMI_Menu + " > "
-                                + ((GUIdict[text].WMI_SubMenu != "") ? GUIdict[text].WMI_SubMenu + " > " : "")
-                                + GUIdict[text].WMI_Name + " : " + text2 + "\n";
-                            text4 = text4 + text + "," + text2 + "\n";
+                            exportBios =
+                                exportBios + GUIdict[name].WMI_Menu + " > "
+                                + ((GUIdict[name].WMI_SubMenu != "") ? GUIdict[name].WMI_SubMenu + " > " : "")
+                                + GUIdict[name].WMI_Name + " : " + value + "\n";
+                            exportWmi = exportWmi + name + "," + value + "\n";
                             if (Sel_Bios_Item.Text != "")
                             {
                                 Border_Sel_Bios_Item.Height = double.NaN;
@@ -882,11 +879,11 @@ namespace PowerBios
                     }
                     // The value is reset for every checkbox, so a value read for one setting
                     // cannot carry over to the next.
-                    text2 = "";
+                    value = "";
                 }
             }
-            Export_Bios_Item.Text = text3;
-            Export_WMI_Item.Text = text4;
+            Export_Bios_Item.Text = exportBios;
+            Export_WMI_Item.Text = exportWmi;
             Stack_Button_Item.IsEnabled = true;
             Stack_Button_Item.Opacity = 1.0;
             // With nothing selected, the selection panel is collapsed and the action buttons are
@@ -921,16 +918,14 @@ namespace PowerBios
             return Encoding.UTF8.GetString(plainBytes);
         }
         /// <summary>
-        /// Each computer gets its own subkey, holding the encrypted login and password. This path
-        /// is a literal, while the list and delete methods use CredentialRegistryPath, so saved
-        /// entries appear there only if that field names the same key. A computer name containing a
-        /// backslash creates nested subkeys.
+        /// Each computer gets its own subkey of CredentialRegistryPath, holding the encrypted login
+        /// and password. A computer name containing a backslash creates nested subkeys.
         /// </summary>
         private void SaveCredential(string computerName, string login, string password)
         {
             try
             {
-                using (RegistryKey rk = Registry.CurrentUser.CreateSubKey("SOFTWARE\\_PowerBios\\Credentials\\" + computerName))
+                using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(CredentialRegistryPath + "\\" + computerName))
                 {
                     rk.SetValue("Login", EncryptString(login));
                     rk.SetValue("Password", EncryptString(password));
@@ -950,7 +945,7 @@ namespace PowerBios
         {
             try
             {
-                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\_PowerBios\\Credentials\\" + computerName))
+                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(CredentialRegistryPath + "\\" + computerName))
                 {
                     if (rk == null) return (null, null);
                     string login = DecryptString(rk.GetValue("Login")?.ToString());
