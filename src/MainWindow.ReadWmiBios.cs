@@ -59,9 +59,9 @@ namespace PowerBios
                         // Splits at the first comma only, so commas inside the value survive:
                         // "BootOrder,USB:NVMe0;[Excluded from boot order:PXE]" gives item
                         // "BootOrder" and value "USB:NVMe0;[Excluded from boot order:PXE]".
-                        string[] array1 = StrCurrentSetting.Split(new[] { ',' }, 2);
-                        string WmiItem = array1[0];
-                        string WmiActual = array1[1];
+                        string[] itemAndValue = StrCurrentSetting.Split(new[] { ',' }, 2);
+                        string WmiItem = itemAndValue[0];
+                        string WmiActual = itemAndValue[1];
                         // An item missing from GUIdict throws KeyNotFoundException here, before
                         // any entry is built, which sends control to the unknown-item handler
                         // below.
@@ -89,15 +89,16 @@ namespace PowerBios
                             {
                                 WmiShowOnly = "Yes"; WmiActual = WmiActual.Replace("[Status:ShowOnly]", "");
                             }
-                            // Splits at the first semicolon; the branches that read array2[1] need
-                            // one, otherwise IndexOutOfRangeException goes to the general catch.
-                            string[] array2 = WmiActual.Split(new[] { ';' }, 2);
-                            WmiActual = array2[0];
+                            // Splits at the first semicolon; the branches that read valueAndList[1]
+                            // need one, otherwise IndexOutOfRangeException goes to the general
+                            // catch.
+                            string[] valueAndList = WmiActual.Split(new[] { ';' }, 2);
+                            WmiActual = valueAndList[0];
                             if ((WmiItem.IndexOf("Boot Sequence") > 0) || (WmiItem.IndexOf("BootSequence") > 0) || (WmiItem.EndsWith("BootOrder")))
                             {
                                 // Current order plus excluded devices form the list: "USB:NVMe0"
                                 // with "[Excluded from boot order:PXE]" yields "USB,NVMe0,PXE".
-                                WmiList = WmiActual.Replace(":", ",") + "," + array2[1].Replace("[Optional:", "").Replace("[Excluded from boot order:", "").Replace("]", "").Replace(":", ",");
+                                WmiList = WmiActual.Replace(":", ",") + "," + valueAndList[1].Replace("[Optional:", "").Replace("[Excluded from boot order:", "").Replace("]", "").Replace(":", ",");
                             }
                             else if (IsDateTime)
                             {
@@ -107,22 +108,22 @@ namespace PowerBios
                             {
                                 // "Enable;[Optional:Disable:Enable]" leaves value "Enable" and
                                 // list "Disable,Enable".
-                                WmiList = array2[1].Replace("[Optional:", "").Replace("[Excluded from boot order:", "").Replace("]", "").Replace(":", ",");
+                                WmiList = valueAndList[1].Replace("[Optional:", "").Replace("[Excluded from boot order:", "").Replace("]", "").Replace(":", ",");
                             }
                         }
                         else
                         {
-                            ManagementScope WmiScope11 = new ManagementScope(@"\\" + strComputer + "\\root\\WMI", options);
-                            WmiScope11.Connect();
-                            ObjectQuery Query11 = new ObjectQuery("SELECT * FROM Lenovo_GetBiosSelections");
-                            ManagementObjectSearcher Searcher11 = new ManagementObjectSearcher(WmiScope11, Query11);
+                            ManagementScope SelectionScope = new ManagementScope(@"\\" + strComputer + "\\root\\WMI", options);
+                            SelectionScope.Connect();
+                            ObjectQuery SelectionQuery = new ObjectQuery("SELECT * FROM Lenovo_GetBiosSelections");
+                            ManagementObjectSearcher SelectionSearcher = new ManagementObjectSearcher(SelectionScope, SelectionQuery);
                             // The method is invoked on every instance returned, and each call
                             // overwrites WmiList, so the last instance's Selections wins.
-                            foreach (ManagementObject WmiObj11 in Searcher11.Get())
+                            foreach (ManagementObject SelectionObj in SelectionSearcher.Get())
                             {
-                                ManagementBaseObject InParams = WmiObj11.GetMethodParameters("GetBiosSelections");
+                                ManagementBaseObject InParams = SelectionObj.GetMethodParameters("GetBiosSelections");
                                 InParams["Item"] = WmiItem;
-                                ManagementBaseObject OutParams = WmiObj11.InvokeMethod("GetBiosSelections", InParams, null);
+                                ManagementBaseObject OutParams = SelectionObj.InvokeMethod("GetBiosSelections", InParams, null);
                                 WmiList = OutParams["Selections"].ToString();
                             }
                         }
@@ -159,10 +160,9 @@ namespace PowerBios
                             {
                                 ManagementScope scope = new ManagementScope(@"\\" + strComputer + "\\root\\WMI", options);
                                 scope.Connect();
-                                string Query2 = "SELECT * FROM Lenovo_GetBiosSelections";
-                                ObjectQuery query2 = new ObjectQuery(Query2);
-                                ManagementObjectSearcher searcher2 = new ManagementObjectSearcher(scope, query2);
-                                foreach (ManagementObject queryObj in searcher2.Get())
+                                ObjectQuery selectionQuery = new ObjectQuery("SELECT * FROM Lenovo_GetBiosSelections");
+                                ManagementObjectSearcher selectionSearcher = new ManagementObjectSearcher(scope, selectionQuery);
+                                foreach (ManagementObject queryObj in selectionSearcher.Get())
                                 {
                                     ManagementBaseObject InParams = queryObj.GetMethodParameters("GetBiosSelections");
                                     InParams["Item"] = wmiItem;
@@ -172,10 +172,9 @@ namespace PowerBios
                             }
                             else
                             {
-                                string[] array1;
-                                array1 = wmiActual.Split(new[] { ';' }, 2);
-                                wmiActual = array1[0];
-                                WmiList = array1.Length > 1 ? array1[1].Replace("[Optional:", "").Replace("]", "").Replace(":", ",") : "";
+                                string[] valueAndList = wmiActual.Split(new[] { ';' }, 2);
+                                wmiActual = valueAndList[0];
+                                WmiList = valueAndList.Length > 1 ? valueAndList[1].Replace("[Optional:", "").Replace("]", "").Replace(":", ",") : "";
                             }
 
                             // Registering the item means a later occurrence of the same name finds
