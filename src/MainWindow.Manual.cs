@@ -484,10 +484,10 @@ namespace PowerBios
             // Declare variables
             string ligne;
             // check kind of machine
-            string Decti_Check = Settings_PB.Full_MTM_Name.Substring(0, 1);
+            string Mtm_First_Char = Settings_PB.Full_MTM_Name.Substring(0, 1);
 
             // Read dictionnary in the EXE file
-            if (Decti_Check == "1" || Decti_Check == "3")
+            if (Mtm_First_Char == "1" || Mtm_First_Char == "3")
             {
                 // The first character of Full_MTM_Name picks the catalogue: "1" or "3" reads one
                 // embedded CSV, and anything else reads the other. An empty name makes Substring
@@ -577,7 +577,7 @@ namespace PowerBios
         }
         private void CheckBox_MouseEnter(object sender, MouseEventArgs e)
         {
-            (sender as CheckBox).Opacity = 1; ;
+            (sender as CheckBox).Opacity = 1;
         }
         /// <summary>
         /// An unchecked box fades to 0.2 when the pointer leaves. A checked or indeterminate box
@@ -651,29 +651,29 @@ namespace PowerBios
         private void ToggleWrapMenu(object sender, MouseEventArgs e)
         {
             // get parent wrapPanel object, put minheight to 18
-            var element1 = (WrapPanel)((StackPanel)sender).Parent;
+            var tab = (WrapPanel)((StackPanel)sender).Parent;
             // The clicked header's parent WrapPanel is the tab. A height of 18 means the tab is
             // collapsed, and its Tag holds the expanded height as an integer string.
-            element1.MinHeight = 18;
+            tab.MinHeight = 18;
 
             // get parent border ocject to set the changing color of border
-            var parent = (Border)element1.Parent;
+            var parent = (Border)tab.Parent;
 
             // when a tab is wnanting to opening, we need to cloase all other one close
-            var element2 = new WrapPanel();
+            var otherTab = new WrapPanel();
             // Every other WrapPanel under the border's parent whose Height is not 18 counts as
             // open. Each one gets MinHeight 18, and the last one found is kept for closing.
             int otherOpenTab = 0;
 
             // search and close all others tabs
-            var wrals = FindVisualChildren<WrapPanel>(parent.Parent);
-            foreach (WrapPanel wr in wrals)
+            var tabs = FindVisualChildren<WrapPanel>(parent.Parent);
+            foreach (WrapPanel wr in tabs)
             {
-                if ((wr.Height != 18) && (wr != element1))
+                if ((wr.Height != 18) && (wr != tab))
                 {                        
                     otherOpenTab = otherOpenTab + 1;
-                    element2 = wr;
-                    element2.MinHeight = 18;
+                    otherTab = wr;
+                    otherTab.MinHeight = 18;
                 }
             }
 
@@ -687,47 +687,47 @@ namespace PowerBios
             anim.DecelerationRatio = 1;
 
             // if tab is in small mode (height = 18), we need to open the items panel
-            if (element1.Height == 18)
+            if (tab.Height == 18)
             {
                 // Opening animates from 18 to the Tag height and colours the border blue. For
                 // example, a Tag of "240" grows the panel from 18 to 240.
                 anim.From = 18;
-                anim.To = int.Parse(element1.Tag.ToString());
+                anim.To = int.Parse(tab.Tag.ToString());
                 
                 parent.BorderBrush = new SolidColorBrush(Color.FromArgb(255, 62, 141, 221));
-                element1.BeginAnimation(HeightProperty, anim);
+                tab.BeginAnimation(HeightProperty, anim);
 
                 // we need to close other open tabs
                 if (otherOpenTab == 1)
                 {
                     // Another open panel is animated shut only when exactly one was found. With
                     // two or more, none of them is animated closed.
-                    var parentElement2 = (Border)element2.Parent;
+                    var otherBorder = (Border)otherTab.Parent;
 
-                    DoubleAnimation anim1 = new DoubleAnimation();
-                    anim1.Duration = new Duration(TimeSpan.FromMilliseconds(400));
-                    anim1.AutoReverse = false;
-                    anim1.DecelerationRatio = 1;
-                    anim1.From = int.Parse(element2.Tag.ToString());
-                    anim1.To = 18;
+                    DoubleAnimation otherAnim = new DoubleAnimation();
+                    otherAnim.Duration = new Duration(TimeSpan.FromMilliseconds(400));
+                    otherAnim.AutoReverse = false;
+                    otherAnim.DecelerationRatio = 1;
+                    otherAnim.From = int.Parse(otherTab.Tag.ToString());
+                    otherAnim.To = 18;
 
-                    element2.BeginAnimation(HeightProperty, anim1);
+                    otherTab.BeginAnimation(HeightProperty, otherAnim);
 
                     // HeightWrapEnd waits 350 ms, a little less than the 400 ms animation, then
                     // makes the border brush transparent. The await resumes on the UI thread, so
                     // the brush change happens there.
-                    HeightWrapEnd(parentElement2);
+                    HeightWrapEnd(otherBorder);
                 }
             }
             else
             {
                 // Closing animates from the Tag height back to 18 and removes the frame after the
                 // delay.
-                anim.From = int.Parse(element1.Tag.ToString());
+                anim.From = int.Parse(tab.Tag.ToString());
                 anim.To = 18;
 
                 // The tab that needs to toggle into small mode 
-                element1.BeginAnimation(HeightProperty, anim);
+                tab.BeginAnimation(HeightProperty, anim);
                 HeightWrapEnd(parent);
             }
         }
@@ -746,43 +746,43 @@ namespace PowerBios
         private void ShowHelp(object sender, MouseButtonEventArgs e)
         {
             // Get parent Grid, get WrapPanel
-            var element1 = (Grid)((TextBlock)sender).Parent;
+            var itemGrid = (Grid)((TextBlock)sender).Parent;
             // The header TextBlock sits in a Grid whose second row holds the help text, and that
             // Grid sits in the tab WrapPanel.
-            var element2 = (WrapPanel)element1.Parent;
+            var tab = (WrapPanel)itemGrid.Parent;
 
             // on Debug
             if (TestMode == true)
             {
                 // In test mode the tab is tinted so that the resized panel stands out.
-                element2.Background = Brushes.LightGoldenrodYellow;
+                tab.Background = Brushes.LightGoldenrodYellow;
             }
 
             // Toggle help mode
-            if (element1.RowDefinitions[1].ActualHeight == 0)
+            if (itemGrid.RowDefinitions[1].ActualHeight == 0)
             {
                 // A hidden help row is shown, and the tab grows by the row's Tag height. MinHeight
                 // and MaxHeight are both pinned to the new value. The tab's Tag rises by the same
                 // amount, so ToggleWrapMenu later animates to the larger size; for example, a Tag
                 // of 200 and a row Tag of 60 give 260.
-                element1.RowDefinitions[1].Height = new GridLength(1, GridUnitType.Star);
-                element2.MinHeight = (element2.ActualHeight + int.Parse(element1.RowDefinitions[1].Tag.ToString()));
-                element2.MaxHeight = element2.MinHeight;
+                itemGrid.RowDefinitions[1].Height = new GridLength(1, GridUnitType.Star);
+                tab.MinHeight = (tab.ActualHeight + int.Parse(itemGrid.RowDefinitions[1].Tag.ToString()));
+                tab.MaxHeight = tab.MinHeight;
 
                 // Save previous size of height of tab since we modify it
-                element2.Tag = int.Parse(element2.Tag.ToString()) + int.Parse(element1.RowDefinitions[1].Tag.ToString());
+                tab.Tag = int.Parse(tab.Tag.ToString()) + int.Parse(itemGrid.RowDefinitions[1].Tag.ToString());
             }
             else
             {
                 // Hiding reverses this: the row collapses, and both the pinned height and the Tag
                 // drop by the row's Tag height, back to 200 in the example above.
-                element1.RowDefinitions[1].Height = new GridLength(0, GridUnitType.Star);
+                itemGrid.RowDefinitions[1].Height = new GridLength(0, GridUnitType.Star);
 
-                element2.MinHeight = (element2.ActualHeight - int.Parse(element1.RowDefinitions[1].Tag.ToString()));
-                element2.MaxHeight = element2.MinHeight;
+                tab.MinHeight = (tab.ActualHeight - int.Parse(itemGrid.RowDefinitions[1].Tag.ToString()));
+                tab.MaxHeight = tab.MinHeight;
 
                 // Save previous size of height of tab since we modify it
-                element2.Tag = int.Parse(element2.Tag.ToString()) - int.Parse(element1.RowDefinitions[1].Tag.ToString());
+                tab.Tag = int.Parse(tab.Tag.ToString()) - int.Parse(itemGrid.RowDefinitions[1].Tag.ToString());
             }
         }
 
@@ -819,23 +819,21 @@ namespace PowerBios
         /// checkbox Tag is "Select_" plus the GUIdict key, and the entry's menu name is used to
         /// find the tab counter and its border by name.
         /// </summary>
-        private void Do_SelectItem_Click(CheckBox sender)
+        private void Do_SelectItem_Click(CheckBox cb)
         {
             // Refresh item information into the listbox
             FeedIniItems();
 
-            //save the click name into a var & set actual object var
-            var cb = sender;
-            var mainOD = StackPanelBios.FindName("Border_Count_Tab_" + GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_Menu) as Border;
-            var mainOT = StackPanelBios.FindName("Count_Tab_" + GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_Menu) as TextBlock;
+            var mainCountBorder = StackPanelBios.FindName("Border_Count_Tab_" + GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_Menu) as Border;
+            var mainCountText = StackPanelBios.FindName("Count_Tab_" + GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_Menu) as TextBlock;
 
             // Submenu names become element-name suffixes by replacing spaces, "®", "™", "/" and
             // "-" with underscores; for example, "Power / Sleep" becomes "Power___Sleep". The
             // counter's name starts with the menu, as CreateBiosItem names it. An empty submenu
             // skips the submenu counter.
             var SubName = GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_SubMenu.Replace(" ", "_").Replace("®", "_").Replace("™", "_").Replace("/", "_").Replace("-","_");
-            var subOD = StackPanelBios.FindName("Border_Count_" + GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_Menu + "_" + SubName) as Border;
-            var subOT = StackPanelBios.FindName("Count_" + GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_Menu + "_" + SubName) as TextBlock;
+            var subCountBorder = StackPanelBios.FindName("Border_Count_" + GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_Menu + "_" + SubName) as Border;
+            var subCountText = StackPanelBios.FindName("Count_" + GUIdict[cb.Tag.ToString().Replace("Select_", "")].WMI_Menu + "_" + SubName) as TextBlock;
 
             // On CheckBox Selected :
             if (cb.IsChecked == true)
@@ -844,10 +842,10 @@ namespace PowerBios
                 // there is a submenu. Unchecking subtracts one from each, so the counters match
                 // the number of checked items as long as every check and uncheck passes through
                 // here.
-                mainOT.Text = (Convert.ToInt32(mainOT.Text) + 1).ToString();
+                mainCountText.Text = (Convert.ToInt32(mainCountText.Text) + 1).ToString();
                 if (SubName != "")
                 {
-                    subOT.Text = (Convert.ToInt32(subOT.Text) + 1).ToString();
+                    subCountText.Text = (Convert.ToInt32(subCountText.Text) + 1).ToString();
                 }
             }
             
@@ -856,33 +854,33 @@ namespace PowerBios
             {
                 if (SubName != "")
                 {
-                    subOT.Text = (Convert.ToInt32(subOT.Text) - 1).ToString();
+                    subCountText.Text = (Convert.ToInt32(subCountText.Text) - 1).ToString();
                 }
-                mainOT.Text = (Convert.ToInt32(mainOT.Text) - 1).ToString();
+                mainCountText.Text = (Convert.ToInt32(mainCountText.Text) - 1).ToString();
             }
 
             // Hide Mascot Var Limit Counter if 0
-            if ((Convert.ToInt32(mainOT.Text) == 0) || (mainOT.Text == ""))
+            if ((Convert.ToInt32(mainCountText.Text) == 0) || (mainCountText.Text == ""))
             {
                 // A counter at zero hides its badge with Hidden instead of Collapsed, so the
                 // layout keeps its space. A non-zero count shows the badge.
-                mainOD.Visibility = Visibility.Hidden;
+                mainCountBorder.Visibility = Visibility.Hidden;
             }
             else
             {
-                mainOD.Visibility = Visibility.Visible;
+                mainCountBorder.Visibility = Visibility.Visible;
             }
 
             // Hide Tab Var Limit Counter if 0
             if (SubName != "")
             {
-                if ((Convert.ToInt32(subOT.Text) == 0) || (subOT.Text == ""))
+                if ((Convert.ToInt32(subCountText.Text) == 0) || (subCountText.Text == ""))
                 {
-                    subOD.Visibility = Visibility.Hidden;
+                    subCountBorder.Visibility = Visibility.Hidden;
                 }
                 else
                 {
-                    subOD.Visibility = Visibility.Visible;
+                    subCountBorder.Visibility = Visibility.Visible;
                 }
             }
         }
@@ -982,8 +980,7 @@ namespace PowerBios
         private void Click_Fn_Action(object sender, RoutedEventArgs e)
         {
             // The clicked Border's Name selects the action in FnAction.
-            var senderName = sender as Border;
-            FnAction(senderName.Name);
+            FnAction((sender as Border).Name);
         }
         private void FnAction(string Actual_Fn)
         {
