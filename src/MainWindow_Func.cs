@@ -95,20 +95,21 @@ namespace PowerBios
 
         private void AddMainItem (String MainItemName, String MainItemValue, bool LinePair)
         {
-            WrapPanel StackPanel_Menu_Main = ((WrapPanel)DockPanelBios.FindName("Wrap_Menu_Main"));
-            string s1 = "";
-            string s2 = "";
-            // Splits at the first comma only: "V1.2,build 7" gives s1 "V1.2" and s2 "build 7".
-            // Text without a comma stays whole in s1, and a trailing comma leaves s2 empty.
+            WrapPanel mainPanel = (WrapPanel)DockPanelBios.FindName("Wrap_Menu_Main");
+            string valueText = "";
+            string detailText = "";
+            // Splits at the first comma only: "V1.2,build 7" gives valueText "V1.2" and
+            // detailText "build 7". Text without a comma stays whole in valueText, and a trailing
+            // comma leaves detailText empty.
             int i = MainItemValue.IndexOf(",");
             if(i != -1)
             {
-                s1 = MainItemValue.Substring(0, i);
-                s2 = MainItemValue.Substring(i+1, MainItemValue.Length-i-1);
+                valueText = MainItemValue.Substring(0, i);
+                detailText = MainItemValue.Substring(i+1, MainItemValue.Length-i-1);
             }
             else
             {
-                s1 = MainItemValue;
+                valueText = MainItemValue;
             }
             //Item Table
             TextBlock MainItemNameTextBlock = new TextBlock();
@@ -124,9 +125,9 @@ namespace PowerBios
             MainItemNameTextBlock.Width = 180;
             MainItemNameTextBlock.Height = 18;
             MainItemNameTextBlock.Padding = new Thickness(5, 1, 0, 0);
-            MainItemNameTextBlock.Text = (MainItemName);
+            MainItemNameTextBlock.Text = MainItemName;
 
-            StackPanel_Menu_Main.Children.Add(MainItemNameTextBlock);
+            mainPanel.Children.Add(MainItemNameTextBlock);
 
             TextBlock MainItemValueTextBlock = new TextBlock();
             if (LinePair == true)
@@ -141,15 +142,15 @@ namespace PowerBios
             MainItemValueTextBlock.Padding = new Thickness(5, 1, 0, 0);
             // When there is text after the comma, it follows the first part after three spaces, in
             // a smaller 11-point run.
-            if(s2 != "")
+            if(detailText != "")
             {
                 
-                MainItemValueTextBlock.Inlines.Add(s1 + "   ");
-                MainItemValueTextBlock.Inlines.Add(new Run(s2) { FontWeight = FontWeights.Medium, FontSize = 11});
+                MainItemValueTextBlock.Inlines.Add(valueText + "   ");
+                MainItemValueTextBlock.Inlines.Add(new Run(detailText) { FontWeight = FontWeights.Medium, FontSize = 11});
             }
             else
-                MainItemValueTextBlock.Text = s1;
-            StackPanel_Menu_Main.Children.Add(MainItemValueTextBlock);
+                MainItemValueTextBlock.Text = valueText;
+            mainPanel.Children.Add(MainItemValueTextBlock);
         }
     }
 }
