@@ -39,8 +39,6 @@ namespace PowerBios
         // Generated names to remove on refresh ("action,name"), and each submenu's summed height.
         Dictionary<string, string> ToDeleteDict = new Dictionary<string, string>();
         Dictionary<string, int> SubMenuHeightdict = new Dictionary<string, int>();
-        // Height of the expanded script editor, also the width of the submenu sections.
-        readonly double ExpandHeight = 470;
 
         /// <summary>
         /// Builds one setting row. MyType picks the value control (Time, Drop, Toggle, Boot;
@@ -94,12 +92,11 @@ namespace PowerBios
                 }
                 else if (MySubMenu.Length > 0)
                 {
-                    // Outer frame of a new section; its width follows ExpandHeight, like the
-                    // header strip inside it.
+                    // Outer frame of a new section, as wide as the header strip inside it.
                     Border mainsubmenuborder = new Border();
                         mainsubmenuborder.BorderBrush = Brushes.Transparent;
                         mainsubmenuborder.BorderThickness = new Thickness(2);
-                        mainsubmenuborder.Width = ExpandHeight;
+                        mainsubmenuborder.Width = 470;
                         mainsubmenuborder.Margin = new Thickness(0, 0, 0, 5);
 
                         // Registered so the frame can be found by name; the ToUnregister entry
@@ -162,7 +159,7 @@ namespace PowerBios
                         // Header strip of the section: the whole strip, not only its text, reacts
                         // to hover and runs ToggleWrapMenu on a left click.
                         StackPanel expandborder = new StackPanel();
-                        expandborder.Width = ExpandHeight;
+                        expandborder.Width = 470;
                         expandborder.Background = Brushes.White;
                         expandborder.Orientation = Orientation.Horizontal;
                         expandborder.MouseEnter += WrapPanel_MouseEnter;
@@ -929,20 +926,19 @@ namespace PowerBios
                         SuperPanel.Children.Add(borderToRemove);
 
                         // Header grid for the second list: caption, a 28-pixel icon column and a
-                        // star column for the hint text; its width comes from
-                        // ScriptGenNormalWidth.
-                        Grid BorderOtherBooDev = new Grid();
-                        BorderOtherBooDev.Width = ScriptGenNormalWidth;
-                        BorderOtherBooDev.Margin = new Thickness(0, 0, 0, 0);
-                        BorderOtherBooDev.ShowGridLines = false;
-                        BorderOtherBooDev.HorizontalAlignment = HorizontalAlignment.Left;
-                        BorderOtherBooDev.VerticalAlignment = VerticalAlignment.Bottom;
-                        BorderOtherBooDev.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(130, GridUnitType.Pixel) });
-                        BorderOtherBooDev.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(28, GridUnitType.Pixel) });
-                        BorderOtherBooDev.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
-                        BorderOtherBooDev.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
+                        // star column for the hint text, 300 pixels wide in all.
+                        Grid GridOtherBootDev = new Grid();
+                        GridOtherBootDev.Width = 300;
+                        GridOtherBootDev.Margin = new Thickness(0, 0, 0, 0);
+                        GridOtherBootDev.ShowGridLines = false;
+                        GridOtherBootDev.HorizontalAlignment = HorizontalAlignment.Left;
+                        GridOtherBootDev.VerticalAlignment = VerticalAlignment.Bottom;
+                        GridOtherBootDev.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(130, GridUnitType.Pixel) });
+                        GridOtherBootDev.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(28, GridUnitType.Pixel) });
+                        GridOtherBootDev.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
+                        GridOtherBootDev.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
 
-                        borderToRemove.Child = BorderOtherBooDev;
+                        borderToRemove.Child = GridOtherBootDev;
 
                         TextBlock ToRemove = new TextBlock();
                         ToRemove.Text = "Other Boot Device items.";
@@ -955,7 +951,7 @@ namespace PowerBios
 
                         Grid.SetRow(ToRemove, 0);
                         Grid.SetColumn(ToRemove, 0);
-                        BorderOtherBooDev.Children.Add(ToRemove);
+                        GridOtherBootDev.Children.Add(ToRemove);
 
 
 
@@ -981,7 +977,7 @@ namespace PowerBios
 
                         Grid.SetColumn(MinusBootItem, 1);
                         Grid.SetRow(MinusBootItem, 0);
-                        BorderOtherBooDev.Children.Add(MinusBootItem);
+                        GridOtherBootDev.Children.Add(MinusBootItem);
 
                         Image PlusBootItem = new Image();
                         PlusBootItem.Height = 12;
@@ -1001,7 +997,7 @@ namespace PowerBios
 
                         Grid.SetColumn(PlusBootItem, 1);
                         Grid.SetRow(PlusBootItem, 0);
-                        BorderOtherBooDev.Children.Add(PlusBootItem);
+                        GridOtherBootDev.Children.Add(PlusBootItem);
 
 
                         // Hint text in the third column, right-aligned and hidden at first.
@@ -1023,20 +1019,20 @@ namespace PowerBios
 
                         Grid.SetRow(txtAddBootItem, 0);
                         Grid.SetColumn(txtAddBootItem, 2);
-                        BorderOtherBooDev.Children.Add(txtAddBootItem);
+                        GridOtherBootDev.Children.Add(txtAddBootItem);
 
                         // OtherDevice<suffix> list, collapsed at first and given a 300-pixel
                         // minimum height for when it is shown.
-                        WrapPanel FeedOtherBooDev = new WrapPanel();
-                        FeedOtherBooDev.Visibility = Visibility.Collapsed;
-                        FeedOtherBooDev.MinHeight = 300;
-                        FeedOtherBooDev.Name = "OtherDevice" + MyElement;
+                        WrapPanel FeedOtherBootDev = new WrapPanel();
+                        FeedOtherBootDev.Visibility = Visibility.Collapsed;
+                        FeedOtherBootDev.MinHeight = 300;
+                        FeedOtherBootDev.Name = "OtherDevice" + MyElement;
                         if (theMenu.FindName("OtherDevice" + MyElement) != null)
                         {
                             theMenu.UnregisterName("OtherDevice" + MyElement);
                         }
-                        theMenu.RegisterName("OtherDevice" + MyElement, FeedOtherBooDev);
-                        SuperPanel.Children.Add(FeedOtherBooDev);
+                        theMenu.RegisterName("OtherDevice" + MyElement, FeedOtherBootDev);
+                        SuperPanel.Children.Add(FeedOtherBootDev);
 
                         // Fills the canvas and device lists. Both calls receive only a name or
                         // suffix, so they come after every part of the editor has been created and

@@ -39,7 +39,7 @@ namespace PowerBios
         };
         // Script editor and generator positions on the window's overlay canvas, matching the
         // Canvas.Left/Top, Width and Height set for them in MainWindow.xaml.
-        readonly double ExpandWidth = 880;
+        readonly double ExpandWidth = 880, ExpandHeight = 470;
         readonly double NormalLeft = 905, NormalTop = 345, NormalWidth = 360, NormalHeight = 325;
         readonly double ScriptGenExpandLeft = 905, ScriptGenExpandTop = 5, ScriptGenExpandWidth = 360, ScriptGenExpandHeight = 665;
         readonly double ScriptGenNormalLeft = 905, ScriptGenNormalTop = 5, ScriptGenNormalWidth = 300, ScriptGenNormalHeight = 330;
