@@ -83,7 +83,7 @@ namespace PowerBios
                 // units lower (3, 28, 53), the spacing EndMove divides by to recover the order.
                 int YPosition = -1;
 
-                foreach (var item in MyActualBootorder.Text.ToString().Split(':'))
+                foreach (var item in MyActualBootorder.Text.Split(':'))
                 {
                     YPosition += 1;
                     var p = new WrapPanel();
@@ -98,9 +98,9 @@ namespace PowerBios
                     p.Tag = item;
                     // Preview handlers tunnel through the tile before its children, so the drag
                     // starts even when the press lands on the icon or label.
-                    p.PreviewMouseLeftButtonDown += Samplebutton_PreviewMouseDown;
-                    p.PreviewMouseMove += Samplebutton_PreviewMouseMove;
-                    p.PreviewMouseLeftButtonUp += Samplebutton_PreviewMouseUp;
+                    p.PreviewMouseLeftButtonDown += BootTile_PreviewMouseDown;
+                    p.PreviewMouseMove += BootTile_PreviewMouseMove;
+                    p.PreviewMouseLeftButtonUp += BootTile_PreviewMouseUp;
                     p.MouseEnter += BootList_MouseEnter;
                     p.MouseLeave += BootList_MouseLeave;
                     p.Effect = new DropShadowEffect()
@@ -260,26 +260,26 @@ namespace PowerBios
             WrapPanel MainDevicesBootList = DockPanelBios.FindName("MainDevice" + BootListName) as WrapPanel;
             WrapPanel OthersDevicesBootList = DockPanelBios.FindName("OtherDevice" + BootListName) as WrapPanel;
             TextBlock CurrentListmodel = DockPanelBios.FindName("Actual_" + BootListName) as TextBlock;
-            TextBlock HistList = DockPanelBios.FindName("All" + BootListName) as TextBlock;
+            TextBlock AllList = DockPanelBios.FindName("All" + BootListName) as TextBlock;
 
             MainDevicesBootList.Children.Clear(); OthersDevicesBootList.Children.Clear();
-            if (HistList.Text != "")
+            if (AllList.Text != "")
             {
                 bool alreadyinCurrent;
-                bool ld;
+                bool isOther;
                 int curPosition = -1;
                 // Colon-joined names that belong in the other panel; an item belongs when it
                 // equals one of them.
                 string OtherDevice = "ON-PREMISE:HDD2:HDD3:HDD4:ATAPICD1:ATAPICD2:USBFDD:OtherHDD:OtherCD:NODEV:M.2 Drive 2:Other Device:USB FDD:Network 2:Network 3:Network 4:Network 5:Network 6:Network 7:Network 8:SATA 2:SATA 3:SATA 4";
 
-                foreach (var item in HistList.Text.ToString().Split(','))
+                foreach (var item in AllList.Text.Split(','))
                 {
                     alreadyinCurrent = false;
-                    ld = false;
+                    isOther = false;
                     curPosition += 1;
                     // A device is present when it equals one entry of the colon-separated order.
                     if (CurrentListmodel.Text.Split(':').Contains(item)) { alreadyinCurrent = true; }
-                    if (OtherDevice.Split(':').Contains(item)) { ld = true; }
+                    if (OtherDevice.Split(':').Contains(item)) { isOther = true; }
 
                     var p = new WrapPanel();
                     p.Orientation = System.Windows.Controls.Orientation.Horizontal;
@@ -346,7 +346,7 @@ namespace PowerBios
                         p.Opacity = 0.3;
                     }
 
-                    if (ld) { OthersDevicesBootList.Children.Add(p); } else { MainDevicesBootList.Children.Add(p); }
+                    if (isOther) { OthersDevicesBootList.Children.Add(p); } else { MainDevicesBootList.Children.Add(p); }
                 }
             }
         }
@@ -380,7 +380,7 @@ namespace PowerBios
         /// Starts a drag on an order tile; a press on the "x" glyph is ignored so that the glyph's
         /// own click removes the tile instead.
         /// </summary>
-        private void Samplebutton_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        private void BootTile_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             TextBlock cx = e.OriginalSource as TextBlock;
             if (cx != null && cx.Text == "x") { return; }
@@ -419,7 +419,7 @@ namespace PowerBios
         /// Moves the dragged tile with a render transform, clamps it, flags the delete band and
         /// shifts any tile it passes into the slot it left.
         /// </summary>
-        private void Samplebutton_PreviewMouseMove(object sender, MouseEventArgs e)
+        private void BootTile_PreviewMouseMove(object sender, MouseEventArgs e)
         {
             // Reset on every move, so the tile is deleted only if the last move before release was
             // inside the delete band.
@@ -481,7 +481,7 @@ namespace PowerBios
             
         }
 
-        private void Samplebutton_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        private void BootTile_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             // Releasing the button finishes the drag through the same path as leaving the bottom
             // of the canvas.
@@ -502,7 +502,7 @@ namespace PowerBios
                 var actItem = DockPanelBios.FindName(p.Name.Replace("Canvas", "Actual_"));
                 // Uses the same whole-entry removal as the "x" glyph; nothing changes when no
                 // "Actual_" TextBlock exists for this canvas.
-                if (actItem is TextBlock) { var tx = actItem as TextBlock; var d = SelectedWrap.Tag.ToString(); tx.Text = string.Join(":", tx.Text.Split(':').Where(entry => entry != d)); FeedBoot(p.Name); FeedDeviceBoot(p.Name.Replace("Canvas", "")); }
+                if (actItem is TextBlock tx) { var d = SelectedWrap.Tag.ToString(); tx.Text = string.Join(":", tx.Text.Split(':').Where(entry => entry != d)); FeedBoot(p.Name); FeedDeviceBoot(p.Name.Replace("Canvas", "")); }
             }
             else
             {
@@ -538,7 +538,7 @@ namespace PowerBios
                 // Joined with ':' and no leading separator, the same form FeedBoot splits.
                 foreach (var item in TempList) { if (NewOrder == "") { NewOrder = item.Name; } else { NewOrder = NewOrder + ":" + item.Name; } }
                 var actItem = DockPanelBios.FindName(p.Name.Replace("Canvas", "Actual_"));
-                if (actItem is TextBlock) { (actItem as TextBlock).Text = NewOrder; }
+                if (actItem is TextBlock tx) { tx.Text = NewOrder; }
                 FeedBoot(p.Name); FeedDeviceBoot(p.Name.Replace("Canvas", ""));
             }
 
@@ -563,7 +563,7 @@ namespace PowerBios
                 {
                     var el = DockPanelBios.FindName(result[1]);
                     // Removes at most the first 99 children; a panel with more keeps the rest.
-                    if (el is WrapPanel ) { var wp = el as WrapPanel; wp.Children.RemoveRange(0, Math.Min(99, wp.Children.Count));}
+                    if (el is WrapPanel wp) { wp.Children.RemoveRange(0, Math.Min(99, wp.Children.Count));}
                 }
                 if (result[0] == "ToUnregister") 
                 { 
