@@ -193,12 +193,12 @@ namespace PowerBios
 
                             // Dispatcher.Invoke runs the block on the window's thread and waits
                             // for it, so the tab and the entry exist before logging continues.
-                            this.Dispatcher.Invoke(new Action(() =>
+                            this.Dispatcher.Invoke(() =>
                             {
                                 Tab_New.Visibility = Visibility.Visible;
                                 CreateBiosItem(wmiItem, wmiActual, wmiItem, "New", "", "", "Drop", "", WmiList, "", "No");
                             }
-                            ));
+                            );
 
                             string SystemFamily = "";
                             string ModelTypeM = "";
@@ -223,7 +223,7 @@ namespace PowerBios
                                 BiosVer = queryObj.GetPropertyValue("smbiosbiosversion").ToString() ?? "";
                             }
 
-                            this.Dispatcher.Invoke(new Action(() =>
+                            this.Dispatcher.Invoke(() =>
                             {
                                 if (WmiErrorCount == 1)
                                 {
@@ -246,7 +246,7 @@ namespace PowerBios
                                 TxtNewItems.Text += "\n   Item  : " + wmiItem + "  ( " + wmiActual + " )";
                                 TxtNewItems.Text += "\n";
                             }
-                            ));
+                            );
                         }
                     }
                     catch (Exception ex)
