@@ -262,17 +262,18 @@ namespace PowerBios
             // Hiện Searching khi giữ chuột trái vào thanh đường dẫn
         private void BtnBrowsePath_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            // The placeholder is shown only when a saved path exists; the click handler restores
-            // the text under the same condition, so the two stay in step.
+            // The placeholder is shown only when a saved path exists; the LostMouseCapture
+            // handler restores the text once the press ends.
             if (!string.IsNullOrEmpty(GetSavedScriptPath()))
             {
-                // The current text is stashed so the click handler can put it back.
+                // The current text is stashed so it can be put back.
                 _savedScriptPathText = TxtScriptPath.Text;
                 TxtScriptPath.Text = "Searching saved path...";
                 TxtScriptPath.Foreground = Brushes.Red;
             }
         }
-        // A press released off the button gives no click, so the stashed text comes back here.
+        // The button releases the mouse at the end of every press, before any Click and before
+        // the dialog opens, so the stashed text and normal colour come back here.
         private void BtnBrowsePath_LostMouseCapture(object sender, System.Windows.Input.MouseEventArgs e)
         {
             if (TxtScriptPath.Text == "Searching saved path...") { TxtScriptPath.Text = _savedScriptPathText; TxtScriptPath.Foreground = Brushes.Black; }
@@ -287,10 +288,6 @@ namespace PowerBios
                     if (!string.IsNullOrEmpty(lastPath))
                     {
                         bool dirExists = Directory.Exists(lastPath);
-                        // The stashed text and normal colour come back before the dialog opens,
-                        // because ShowDialog blocks until the user closes it; a keyboard click
-                        // stashed nothing and keeps the text.
-                        if (TxtScriptPath.Text == "Searching saved path...") { TxtScriptPath.Text = _savedScriptPathText; TxtScriptPath.Foreground = Brushes.Black; }
                         if (dirExists)
                         {
                             dialog.InitialDirectory = lastPath;
@@ -446,9 +443,6 @@ namespace PowerBios
             if (!string.IsNullOrEmpty(lastPath))
             {
                 bool dirExists = Directory.Exists(lastPath);
-                // Assigning the text fires TxtLogFolder_TextChanged, which regenerates the footer
-                // with the restored folder; a keyboard click stashed nothing and keeps the text.
-                if (TxtLogFolder.Text == "Searching saved path...") { TxtLogFolder.Text = _savedLogFolderText; TxtLogFolder.Foreground = Brushes.Black; }
                 if (dirExists)
                 {
                     dialog.InitialDirectory = lastPath;
@@ -484,6 +478,8 @@ namespace PowerBios
             }
        
         }
+        // Assigning the text fires TxtLogFolder_TextChanged, which regenerates the footer with
+        // the restored folder.
         private void BtnBrowseLogFolder_LostMouseCapture(object sender, System.Windows.Input.MouseEventArgs e)
         {
             if (TxtLogFolder.Text == "Searching saved path...") { TxtLogFolder.Text = _savedLogFolderText; TxtLogFolder.Foreground = Brushes.Black; }
